@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Mail;
+using System.Web;
+using System.Web.Configuration;
+using System.Web.Http;
+using MinoVex.Filters;
+using MinoVex.Helpers;
+using MinoVex.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Model;
+
+namespace MinoVex.Controllers.Api {
+    [InProcKeyAuthorize]
+    [RequireHttps]
+    [RoutePrefix("api/Routine")]
+    public class RoutineController : ApiController {
+        private MinoVexEntities dbContext = new MinoVexEntities();
+        
+        // GET api/<controller>
+        public IEnumerable<APIRoutine> Get(string userId, string dateModified) {
+            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var dtMin = new DateTime(1970, 1, 1);
+            var query = dbContext.Routines.Where(w => w.RoutineAssigns.Any(a => a.UserId == userId) && w.DateModified > DateTime.Parse(dateModified));
+            var result = query.ToList().Select(s => new APIRoutine{
+                Id = s.Id,
+                Name = s.Name,
+                Description = s.Description,
+                Category = s.Category,
+                Difficulty = s.Difficulty,
+                IsReminder = s.IsReminder,
+                CoachId = s.CoachId,
+                DateCreated = (s.DateCreated).ToString(format),
+                DateModified = (s.DateModified).ToString(format),
+            }).ToList();
+            if (query.Any()) {
+                result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APIRoutine {
+                    Id = s.ObjectId,
+                    Name = "Deleted",
+                    Description = "",
+                    Category = "",
+                    Difficulty = "",
+                    IsReminder = false,
+                    DateCreated = (s.DateModified).ToString(format),
+                    DateModified = (s.DateModified).ToString(format),
+                }));
+            }
+            return result.OrderBy(o => o.DateCreated);
+        }
+    }
+}
