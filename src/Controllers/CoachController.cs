@@ -307,7 +307,7 @@ namespace MinoVex.Controllers
                 mail.Subject = emailInfo.subject;
                 string Body = EmailHelper.CreateAdminEmail(emailInfo.message);
                 mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                 NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = credentials;
                 smtp.Send(mail);

@@ -195,7 +195,7 @@ namespace MinoVex.Controllers
             mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(view, null, "text/html"));
 
             //send email
-            SmtpClient smtpClient = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+            SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
             smtpClient.Send(mail);
@@ -228,7 +228,7 @@ namespace MinoVex.Controllers
             mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(view, null, "text/html"));
 
             //send email
-            SmtpClient smtpClient = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+            SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
             smtpClient.Send(mail);
@@ -266,7 +266,7 @@ namespace MinoVex.Controllers
             mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(view, null, "text/html"));
 
             //send email
-            SmtpClient smtpClient = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+            SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
             smtpClient.Send(mail);

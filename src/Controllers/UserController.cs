@@ -1,12 +1,9 @@
-using MinoVex.Attributes;
 using MinoVex.Filters;
 using MinoVex.Models;
-using MinoVex.Services;
-using Shared;
 using Shared.Model;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.SqlServer;
+using System.Data.Entity;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
@@ -15,10 +12,7 @@ using System.Web.Configuration;
 using System.Web.Mvc;
 using Truncon.Collections;
 using System.Threading.Tasks;
-using Shared.DAL;
-using Shared.Model.Firebase;
 using Shared.Models;
-using MinoVex.Models.MyBody;
 using MinoVex.Helpers;
 
 namespace MinoVex.Controllers
@@ -160,7 +154,7 @@ namespace MinoVex.Controllers
 
             ViewBag.ActivityType = activityTypes[((int)activity.Type).ToString()];
 
-            switch ((ActivityType)activity.Type)
+            switch (activity.Type)
             {
                 case ActivityType.TraineRun:
 
@@ -574,7 +568,7 @@ namespace MinoVex.Controllers
                                                  (activities, bleData) =>
                                                      new ChartDataPoint
                                                      {
-                                                         Key = SqlFunctions.DateDiff("ss", epoch, activities.StartTime.Value).ToString(),
+                                                         Key = DbFunctions.DiffSeconds(epoch, activities.StartTime.Value).ToString(),
                                                          Value = bleData.Average(t => t.BPM)
                                                      }).Take(10);
                     return Json(new
@@ -596,7 +590,7 @@ namespace MinoVex.Controllers
                                                  (activities, bleData) =>
                                                      new ChartDataPoint
                                                      {
-                                                         Key = SqlFunctions.DateDiff("ss", epoch, activities.StartTime.Value).ToString(),
+                                                         Key = DbFunctions.DiffSeconds(epoch, activities.StartTime.Value).ToString(),
                                                          Value = bleData.OrderByDescending(t => t.DateCreated).FirstOrDefault().HRV.Value
                                                      }).Take(10);
                     return Json(new
@@ -1176,7 +1170,7 @@ namespace MinoVex.Controllers
 
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                    SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                    SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
@@ -1263,7 +1257,7 @@ namespace MinoVex.Controllers
                 }
 
                 mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                 NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = NetworkCred;
 
@@ -1318,7 +1312,7 @@ namespace MinoVex.Controllers
                     string Body = EmailHelper.CreateAcceptedInviteEmail(invitee, user);
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                    SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                    SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
@@ -1371,7 +1365,7 @@ namespace MinoVex.Controllers
                     string Body = EmailHelper.CreateDeclinedInviteEmail(invitee, user);
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                    SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                    SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
@@ -1428,7 +1422,7 @@ namespace MinoVex.Controllers
                     }
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                    SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                    SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
@@ -1548,7 +1542,7 @@ namespace MinoVex.Controllers
                     string Body = EmailHelper.CreateActivityReport(Activities, user);
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                    SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                    SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
@@ -1836,7 +1830,7 @@ namespace MinoVex.Controllers
                 }
 
                 mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
-                SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                 NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = NetworkCred;
 

@@ -72,7 +72,7 @@ namespace MinoVex.Controllers.Api {
                                 var body = EmailHelper.CreateRoutineCompleteEmail(user, coach, details, routine, ri, userLink);
                                 mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(body, null, "text/html"));
 
-                                SmtpClient smtp = new SmtpClient("smtp.sendgrid.net", Convert.ToInt32(587));
+                                SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                                 System.Net.NetworkCredential credentials = new System.Net.NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                                 smtp.Credentials = credentials;
                                 smtp.Send(mail);
@@ -99,7 +99,7 @@ namespace MinoVex.Controllers.Api {
 
             var details = dbContext.Activities.FirstOrDefault(w => w.Id == j.Id);
             if (details != null) {
-                details.Type = (ActivityType)j.Type;
+                details.Type = j.Type;
                 details.StartTime = !string.IsNullOrWhiteSpace(j.StartTime) ? DateTime.Parse(j.StartTime) : (DateTime?)null;
                 details.EndTime = !string.IsNullOrWhiteSpace(j.EndTime) ? DateTime.Parse(j.EndTime) : (DateTime?)null;
                 details.Title = j.Title;

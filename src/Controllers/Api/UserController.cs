@@ -9,7 +9,6 @@ using MinoVex.Models;
 using System.Net.Http.Formatting;
 using System.Threading.Tasks;
 using Shared.Model;
-using Shared;
 using System.Web.Configuration;
 using Newtonsoft.Json.Linq;
 
