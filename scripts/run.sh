@@ -57,7 +57,7 @@ start_db() {
 
 start() {
   start_db
-  mkdir -p "$RUN/azurite" "$RUN/mail" "$RUN/nginx"
+  mkdir -p "$RUN/azurite" "$RUN/mail/tmp" "$RUN/mail/new" "$RUN/mail/cur" "$RUN/nginx"
   "$ROOT/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort 10000 --location "$RUN/azurite" \
     --loose --skipApiVersionCheck --silent --disableTelemetry > "$RUN/azurite.log" 2>&1 &
   echo $! > "$RUN/azurite.pid"

@@ -44,6 +44,8 @@ namespace MinoVex.Controllers.Api {
                     Seconds = item.Seconds,
                     GhostId = item.GhostId,
                     RoutineItemId = item.RoutineItemId,
+                    DateCreated = DateTime.UtcNow,
+                    DateModified = DateTime.UtcNow,
                 };
                 dbContext.Activities.Add(activity);
                 HandleRoutine(activity);

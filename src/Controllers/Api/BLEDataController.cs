@@ -29,6 +29,7 @@ namespace MinoVex.Controllers.Api {
             var serializer = new JsonSerializer();
             var j = JsonConvert.DeserializeObject<List<APIBLEData>>(p);
             var bleDatas = new List<BleData>();
+            var now = DateTime.UtcNow;
 
             foreach (var item in j) {
                 var bleData = new BleData {
@@ -54,6 +55,7 @@ namespace MinoVex.Controllers.Api {
                     MHRV = item.MHRV,
                     RRI = item.RRI,
                     Steps = item.Steps,
+                    DateCreated = now.AddMilliseconds(bleDatas.Count),
                 };
                 dbContext.BleDatas.Add(bleData);
                 bleDatas.Add(bleData);
@@ -61,6 +63,7 @@ namespace MinoVex.Controllers.Api {
             dbContext.SaveChanges();
             UpdateActivityLatLong(bleDatas);
             UpdateActivityHasBLEData(bleDatas);
+            dbContext.SaveChanges();
             return Request.CreateResponse(HttpStatusCode.OK, "");
         }
 

@@ -18,9 +18,10 @@ namespace MinoVex.Controllers.Api {
         [HttpGet]
         [Route("")]
         public IHttpActionResult Get(string dateModified) {
-            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var format = "yyyy-MM-dd HH:mm:ss.fffffff";
             var dtMin = new DateTime(1970, 1, 1);
-            var query = dbContext.Users.Where(w => w.IsCoach && w.DateModified > DateTime.Parse(dateModified));
+            var since = DateTime.Parse(dateModified);
+            var query = dbContext.Users.Where(w => w.IsCoach && w.DateModified > since);
             var result = query.ToList().Select(s => new APICoach {
                 Id = s.Id,
                 FirstName = s.FirstName,
@@ -32,18 +33,16 @@ namespace MinoVex.Controllers.Api {
                 DateModified = (s.DateModified).ToString(format),
             }).ToList().OrderBy(o => o.DateCreated).ToList();
 
-            if (query.Any()) {
-                result.AddRange(query.CreateDeletedItemsQuery(dateModified, true).Select(s => new APICoach {
-                    Id = s.ObjectId,
-                    FirstName = "Deleted",
-                    LastName = "DeletedFirstName",
-                    Email = "DeletedEmail",
-                    Title = "DeletedTitil",
-                    Description = "Description",
-                    DateCreated = (s.DateModified).ToString(format),
-                    DateModified = (s.DateModified).ToString(format),
-                }));
-            }
+            result.AddRange(query.CreateDeletedItemsQuery(dateModified, true).Select(s => new APICoach {
+                Id = s.ObjectId,
+                FirstName = "Deleted",
+                LastName = "DeletedFirstName",
+                Email = "DeletedEmail",
+                Title = "DeletedTitil",
+                Description = "Description",
+                DateCreated = (s.DateModified).ToString(format),
+                DateModified = (s.DateModified).ToString(format),
+            }));
 
             return Json(result);
         }
@@ -51,10 +50,11 @@ namespace MinoVex.Controllers.Api {
         [HttpGet]
         [Route("Your")]
         public IHttpActionResult GetYour(string userId, string dateModified) {
-            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var format = "yyyy-MM-dd HH:mm:ss.fffffff";
             var dtMin = new DateTime(1970, 1, 1);
+            var since = DateTime.Parse(dateModified);
 
-            var query = dbContext.Users.Where(w => w.IsCoach && w.DateModified > DateTime.Parse(dateModified));
+            var query = dbContext.Users.Where(w => w.IsCoach && w.UserAssigns.Any(a => a.UserId == userId) && w.DateModified > since);
             var result = query.ToList().Select(s => new APICoach {
                 Id = s.Id,
                 FirstName = s.FirstName,
@@ -66,18 +66,16 @@ namespace MinoVex.Controllers.Api {
                 DateModified = (s.DateModified).ToString(format),
             }).ToList().OrderBy(o => o.DateCreated).ToList();
 
-            if (query.Any()) {
-                result.AddRange(query.CreateDeletedItemsQuery(dateModified, true).Select(s => new APICoach {
-                    Id = s.ObjectId,
-                    FirstName = "Deleted",
-                    LastName = "DeletedFirstName",
-                    Email = "DeletedEmail",
-                    Title = "DeletedTitle",
-                    Description = "Description",
-                    DateCreated = (s.DateModified).ToString(format),
-                    DateModified = (s.DateModified).ToString(format),
-                }));
-            }
+            result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APICoach {
+                Id = s.ObjectId,
+                FirstName = "Deleted",
+                LastName = "DeletedFirstName",
+                Email = "DeletedEmail",
+                Title = "DeletedTitle",
+                Description = "Description",
+                DateCreated = (s.DateModified).ToString(format),
+                DateModified = (s.DateModified).ToString(format),
+            }));
 
             return Json(result);
         }

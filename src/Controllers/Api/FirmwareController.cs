@@ -17,7 +17,7 @@ namespace MinoVex.Controllers.Api {
         [HttpGet]
         [Route("")]
         public IHttpActionResult Get(int versionNumber) {
-            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var format = "yyyy-MM-dd HH:mm:ss.fffffff";
             var result = from s in dbContext.Firmwares.Where(w => w.SourceNumber == versionNumber && w.IsPublished).ToList()
                          orderby s.SourceNumber
                          select new APIFirmware {

@@ -22,9 +22,10 @@ namespace MinoVex.Controllers.Api {
         
         // GET api/<controller>
         public IEnumerable<APIRoutine> Get(string userId, string dateModified) {
-            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var format = "yyyy-MM-dd HH:mm:ss.fffffff";
             var dtMin = new DateTime(1970, 1, 1);
-            var query = dbContext.Routines.Where(w => w.RoutineAssigns.Any(a => a.UserId == userId) && w.DateModified > DateTime.Parse(dateModified));
+            var since = DateTime.Parse(dateModified);
+            var query = dbContext.Routines.Where(w => w.RoutineAssigns.Any(a => a.UserId == userId) && w.DateModified > since);
             var result = query.ToList().Select(s => new APIRoutine{
                 Id = s.Id,
                 Name = s.Name,
@@ -36,18 +37,16 @@ namespace MinoVex.Controllers.Api {
                 DateCreated = (s.DateCreated).ToString(format),
                 DateModified = (s.DateModified).ToString(format),
             }).ToList();
-            if (query.Any()) {
-                result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APIRoutine {
-                    Id = s.ObjectId,
-                    Name = "Deleted",
-                    Description = "",
-                    Category = "",
-                    Difficulty = "",
-                    IsReminder = false,
-                    DateCreated = (s.DateModified).ToString(format),
-                    DateModified = (s.DateModified).ToString(format),
-                }));
-            }
+            result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APIRoutine {
+                Id = s.ObjectId,
+                Name = "Deleted",
+                Description = "",
+                Category = "",
+                Difficulty = "",
+                IsReminder = false,
+                DateCreated = (s.DateModified).ToString(format),
+                DateModified = (s.DateModified).ToString(format),
+            }));
             return result.OrderBy(o => o.DateCreated);
         }
     }

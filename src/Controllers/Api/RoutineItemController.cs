@@ -17,9 +17,10 @@ namespace MinoVex.Controllers.Api {
         
         // GET api/<controller>
         public IEnumerable<APIRoutineItem> Get(string routineId, string dateModified) {
-            var format = "yyyy-MM-dd HH:mm:ss.mmmmmmm";
+            var format = "yyyy-MM-dd HH:mm:ss.fffffff";
             var dtMin = new DateTime(1970, 1, 1);
-            var query = dbContext.RoutineItems.Where(w => w.RoutineId == routineId && w.DateModified > DateTime.Parse(dateModified));
+            var since = DateTime.Parse(dateModified);
+            var query = dbContext.RoutineItems.Where(w => w.RoutineId == routineId && w.DateModified > since);
             var result = query.ToList().Select(s => new APIRoutineItem {
                 Id = s.Id,
                 Instruction = s.Instruction,
@@ -32,20 +33,18 @@ namespace MinoVex.Controllers.Api {
                 StartDate = s.StartDate.ToString(format),
                 EndDate = s.EndDate.ToString(format),
             }).ToList();
-            if (query.Any()) {
-                result.AddRange(query.CreateDeletedItemsQuery(routineId, dateModified, true).Select(s => new APIRoutineItem {
-                    Id = s.ObjectId,
-                    Instruction = "Deleted",
-                    Setting = "Deleted",
-                    RoutineId = "",
-                    ActivityType = 0,
-                    Order = 0,
-                    DateCreated = (s.DateModified).ToString(format),
-                    DateModified = (s.DateModified).ToString(format),
-                    StartDate = dtMin.ToString(format),
-                    EndDate = dtMin.ToString(format),
-                }));
-            }
+            result.AddRange(query.CreateDeletedItemsQuery(routineId, dateModified, true).Select(s => new APIRoutineItem {
+                Id = s.ObjectId,
+                Instruction = "Deleted",
+                Setting = "Deleted",
+                RoutineId = "",
+                ActivityType = 0,
+                Order = 0,
+                DateCreated = (s.DateModified).ToString(format),
+                DateModified = (s.DateModified).ToString(format),
+                StartDate = dtMin.ToString(format),
+                EndDate = dtMin.ToString(format),
+            }));
             return result.OrderBy(o => o.DateCreated);
         }
     }

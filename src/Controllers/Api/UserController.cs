@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Mail;
 using System.Web;
 using System.Web.Http;
 using MinoVex.Filters;
@@ -229,7 +230,16 @@ namespace MinoVex.Controllers.Api
             if (existingUser == null)
                 return Request.CreateResponse(HttpStatusCode.NotFound);
 
-            SetupResetEmail(Email);
+            string Body = SetupResetEmail(Email);
+
+            MailMessage mail = new MailMessage();
+            mail.To.Add(new MailAddress(Email, ""));
+            mail.From = new MailAddress("support@mailer.example", "MinoVex");
+            mail.Subject = "Set up a new password for MinoVex";
+            mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
+            SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
+            smtp.Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
+            smtp.Send(mail);
 
             return Request.CreateResponse();
         }
