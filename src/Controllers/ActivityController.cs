@@ -59,6 +59,8 @@ namespace MinoVex.Controllers
             StartDate = string.IsNullOrWhiteSpace(formData["ContextData[StartDate]"]) ? DateTime.MinValue : DateTime.Parse(formData["ContextData[StartDate]"]).Date;
             EndDate = string.IsNullOrWhiteSpace(formData["ContextData[EndDate]"]) ? DateTime.MaxValue : DateTime.Parse(formData["ContextData[EndDate]"]).Date.AddDays(1);
 
+            // Plain entities, as lazy-loading proxies make the Json serializer loop through the navigations
+            DBContext.Configuration.ProxyCreationEnabled = false;
             result = DBContext.Activities
                 .Where(t => t.StartTime >= StartDate && t.StartTime <= EndDate && t.IsDeleted == false);
             

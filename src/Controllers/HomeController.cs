@@ -107,6 +107,8 @@ namespace MinoVex.Controllers
             //Get activities started this month
             DateTime now = DateTime.UtcNow;
             DateTime startOfMonth = new DateTime(now.Year, now.Month, 1);
+            // Plain entities, as lazy-loading proxies make the Json serializer loop through the navigations
+            DBContext.Configuration.ProxyCreationEnabled = false;
             var DBQuery = DBContext.Activities.Where(t => t.StartTime >= startOfMonth);
             return Json(tableModel.FetchRows(dtParams, DBQuery, null));
         }

@@ -19,7 +19,7 @@ namespace MinoVex.Controllers
         public ActionResult IncompleteActivities(User user)
         {
             // To access this page, must be super admin
-            if (user.AccessLevel.MatchesPermission(UserPermissions.ADMIN_PERMISSION))
+            if (!user.AccessLevel.MatchesPermission(UserPermissions.ADMIN_PERMISSION))
             {
                 return RedirectToAction("Index", "User");
             }
@@ -33,7 +33,7 @@ namespace MinoVex.Controllers
         public ActionResult DeletedActivities(User user)
         {
             // To access this page, must be super admin
-            if (user.AccessLevel.MatchesPermission(UserPermissions.ADMIN_PERMISSION))
+            if (!user.AccessLevel.MatchesPermission(UserPermissions.ADMIN_PERMISSION))
             {
                 return RedirectToAction("Index", "User");
             }

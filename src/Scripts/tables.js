@@ -2,7 +2,8 @@
  * One server-side DataTable per <table data-url="..." data-columns="a,b,c">. Each request posts
  * DataTables' own fields (draw, start, length, search, columns, order), the page's filter
  * drop-downs (select[name$=_filter]) as Filters, and every element with data-context="Name" as
- * ContextData[Name]. A response carrying the AJAX_REDIRECT header sends the browser there, with
+ * ContextData[Name], and the table's own data-filter-id (if any) as TableFilterID. A response
+ * carrying the AJAX_REDIRECT header sends the browser there, with
  * [CurrentPage] replaced by this page.
  */
 function minovexTable(table) {
@@ -10,6 +11,8 @@ function minovexTable(table) {
     var columns = $table.data('columns').split(',').map(function (name) {
         return { data: name, name: name, defaultContent: '' };
     });
+    // DataTables takes the table's data-* values as options too: give it the parsed columns.
+    $table.data('columns', columns);
     var dataTable = $table.DataTable({
         serverSide: true,
         processing: true,
@@ -21,6 +24,8 @@ function minovexTable(table) {
                 d.Filters = $('select[name$="_filter"]').map(function () {
                     return { Name: this.name, Value: $(this).val() };
                 }).get();
+                if ($table.is('[data-filter-id]'))
+                    d.TableFilterID = $table.attr('data-filter-id');
                 d.ContextData = {};
                 $('[data-context]').each(function () {
                     d.ContextData[$(this).data('context')] = $(this).val() || $(this).data('value') || '';
