@@ -69,18 +69,18 @@ namespace MinoVex.Controllers
                 .Select(s => s.Id)
                 .ToList();
             
+            // Items done counted on RoutineItems: MariaDB refuses the user's correlated
+            // Activities.Distinct().Count() (a derived table with an outer reference).
             var usersCompleted = DBContext.Users.Where(t =>
                 t.RoutineAssigns.Any(s => s.RoutineId == id) &&
-                t.Activities.Where(w => routineItemIds.Contains(w.RoutineItemId))
-                .Select(s => s.RoutineItemId)
-                .Distinct().Count() == routineItemIds.Count())
+                DBContext.RoutineItems.Count(ri => routineItemIds.Contains(ri.Id) &&
+                ri.Activities.Any(w => w.UserId == t.Id)) == routineItemIds.Count())
                 .Count();
 
             var usersNotCompleted = DBContext.Users.Where(t =>
                 t.RoutineAssigns.Any(s => s.RoutineId == id) &&
-                t.Activities.Where(w => routineItemIds.Contains(w.RoutineItemId))
-                .Select(s => s.RoutineItemId)
-                .Distinct().Count() != routineItemIds.Count())
+                DBContext.RoutineItems.Count(ri => routineItemIds.Contains(ri.Id) &&
+                ri.Activities.Any(w => w.UserId == t.Id)) != routineItemIds.Count())
                 .Count();
 
             var remindersCompleted = 0;
@@ -180,14 +180,14 @@ namespace MinoVex.Controllers
             }
 
             var routineItemIds = routine.RoutineItems
+                .Where(w => w.ActivityType != 7)
                 .Select(s => s.Id)
                 .ToList();
 
             var IQ = DBContext.Users.Where(t =>
                 t.RoutineAssigns.Any(s => s.RoutineId == RoutineId) &&
-                t.Activities.Where(w => routineItemIds.Contains(w.RoutineItemId))
-                .Select(s => s.RoutineItemId)
-                .Distinct().Count() == routineItemIds.Count())
+                DBContext.RoutineItems.Count(ri => routineItemIds.Contains(ri.Id) &&
+                ri.Activities.Any(w => w.UserId == t.Id)) == routineItemIds.Count())
                 .Select(t => new UserOverviewView
                 {
                     UserId = t.Id,
@@ -226,20 +226,20 @@ namespace MinoVex.Controllers
             }
 
             var routineItemIds = routine.RoutineItems
+                .Where(w => w.ActivityType != 7)
                 .Select(s => s.Id)
                 .ToList();
 
             var IQ = DBContext.Users.Where(t =>
                 t.RoutineAssigns.Any(s => s.RoutineId == RoutineId) &&
-                t.Activities.Where(w => routineItemIds.Contains(w.RoutineItemId))
-                .Select(s => s.RoutineItemId)
-                .Distinct().Count() != routineItemIds.Count())
+                DBContext.RoutineItems.Count(ri => routineItemIds.Contains(ri.Id) &&
+                ri.Activities.Any(w => w.UserId == t.Id)) != routineItemIds.Count())
                 .Select(t => new UserOverviewView
                 {
                     UserId = t.Id,
                     Username = t.FirstName + " " + t.LastName,
-                    RoutineProgress = Math.Round(t.Activities.Where(w =>
-                    routineItemIds.Contains(w.RoutineItemId)).Select(s => s.RoutineItemId).Distinct().Count() / (decimal)routineItemIds.Count() * 100) + "%",
+                    RoutineProgress = Math.Round(DBContext.RoutineItems.Count(ri => routineItemIds.Contains(ri.Id) &&
+                    ri.Activities.Any(w => w.UserId == t.Id)) / (decimal)routineItemIds.Count() * 100) + "%",
                     ActivitiesCompleted = t.Activities.Count(w => routineItemIds.Contains(w.RoutineItemId))
                 });
 
