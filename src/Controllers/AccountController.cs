@@ -6,6 +6,8 @@
  */
 using Microsoft.AspNet.Identity;
 using MinoVex.Helpers;
+using MinoVex.Models;
+using System;
 using System.Linq;
 using System.Security.Claims;
 using System.Web;
@@ -57,6 +59,97 @@ namespace MinoVex.Controllers
         {
             HttpContext.GetOwinContext().Authentication.SignOut(DefaultAuthenticationTypes.ApplicationCookie);
             return RedirectToAction("Login", new { returnUrl, type });
+        }
+
+        // The links in the invite mails (Account/Accept?Code=, Account/Decline?Code=). Code is a
+        // PendingUserInvited.Id, or a PendingCoachInvited.Id when the mail came from Reinvite;
+        // an invite already declined or cancelled is no longer open.
+        [HttpGet]
+        public ActionResult Accept(string Code)
+        {
+            using (var db = ContextHandler.GetNewContext())
+            {
+                var userInvite = db.PendingUserInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
+                var coachInvite = db.PendingCoachInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
+                ViewBag.Message = "This invitation does not exist or is no longer open.";
+                if (userInvite != null || coachInvite != null)
+                {
+                    db.CoachAssigns.Add(new Shared.Model.CoachAssign
+                    {
+                        Id = Guid.NewGuid().ToString(),
+                        CoachId = userInvite != null ? userInvite.CoachId : coachInvite.CoachId,
+                        UserId = userInvite != null ? userInvite.UserId : coachInvite.UserId,
+                        DateCreated = DateTime.UtcNow,
+                        DateModified = DateTime.UtcNow
+                    });
+                    if (userInvite != null)
+                        db.PendingUserInviteds.Remove(userInvite);
+                    else
+                        db.PendingCoachInviteds.Remove(coachInvite);
+                    db.SaveChanges();
+                    ViewBag.Message = "You have accepted the invitation.";
+                }
+                return View("Invitation");
+            }
+        }
+
+        [HttpGet]
+        public ActionResult Decline(string Code)
+        {
+            using (var db = ContextHandler.GetNewContext())
+            {
+                var userInvite = db.PendingUserInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
+                var coachInvite = db.PendingCoachInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
+                ViewBag.Message = "This invitation does not exist or is no longer open.";
+                if (userInvite != null)
+                {
+                    userInvite.Status = (int)Shared.Model.FriendRequestStatus.InviteDeclined;
+                    userInvite.DateModified = DateTime.UtcNow;
+                }
+                if (coachInvite != null)
+                {
+                    coachInvite.Status = (int)Shared.Model.FriendRequestStatus.InviteDeclined;
+                    coachInvite.DateModified = DateTime.UtcNow;
+                }
+                if (userInvite != null || coachInvite != null)
+                {
+                    db.SaveChanges();
+                    ViewBag.Message = "You have declined the invitation.";
+                }
+                return View("Invitation");
+            }
+        }
+
+        // The page the app's reset mail links to (Account/ResetPassword?Code=PasswordReset.Id).
+        [HttpGet]
+        public ActionResult ResetPassword(string Code)
+        {
+            using (var db = ContextHandler.GetNewContext())
+            {
+                var now = DateTime.UtcNow;
+                var reset = db.PasswordResets.FirstOrDefault(w => w.Id == Code && w.ExpiryDate > now);
+                ViewBag.Code = Code;
+                return View(new ResetPassword { User = reset == null ? null : db.Users.FirstOrDefault(w => w.Id == reset.UserId) });
+            }
+        }
+
+        [HttpPost]
+        public ActionResult ResetPassword(string Code, string password)
+        {
+            using (var db = ContextHandler.GetNewContext())
+            {
+                var now = DateTime.UtcNow;
+                var reset = db.PasswordResets.FirstOrDefault(w => w.Id == Code && w.ExpiryDate > now);
+                var user = reset == null ? null : db.Users.FirstOrDefault(w => w.Id == reset.UserId);
+                if (user != null)
+                {
+                    user.Password = password;
+                    db.PasswordResets.Remove(reset);
+                    db.SaveChanges();
+                }
+                ViewBag.Code = Code;
+                return View(new ResetPassword { Succeeded = user != null, User = user });
+            }
         }
     }
 }

@@ -163,7 +163,7 @@ namespace MinoVex.Controllers
                     var prevActivity = activity.User.Activities
                         .Where(t => t.Type == (int) ActivityType.TraineRun
                                     && t.DateCreated < activity.DateCreated)
-                        .OrderBy(t => t.DateCreated)
+                        .OrderByDescending(t => t.DateCreated)
                         .FirstOrDefault();
 
                     ViewBag.PreviousScore =
@@ -233,6 +233,8 @@ namespace MinoVex.Controllers
                                ? DateTime.MaxValue
                                : DateTime.Parse(formData["ContextData[EndDate]"]).Date.AddDays(1);
 
+            // Plain entities, as lazy-loading proxies make the Json serializer loop through the navigations
+            DBContext.Configuration.ProxyCreationEnabled = false;
             query = DBContext.Activities
                              .Where(t => t.StartTime >= StartDate
                                          && t.StartTime <= EndDate
@@ -261,7 +263,10 @@ namespace MinoVex.Controllers
 
             IQueryable<Activity> query;
 
-            query = DBContext.Activities.Where(t => t.UserId == UserId
+            // Plain, untracked entities: proxies, or the user already loaded above, would make the
+            // Json serializer loop through the navigations
+            DBContext.Configuration.ProxyCreationEnabled = false;
+            query = DBContext.Activities.AsNoTracking().Where(t => t.UserId == UserId
                                                     && !(t.IsDeleted));
 
 
@@ -846,7 +851,7 @@ namespace MinoVex.Controllers
             return processedBleData.Select(b => new SplitData
             {
                 Key = b.Key * SplitModifier,
-                Distance = b.Value.Max(t => t.Dist / 1000.0),
+                Distance = b.Value.Max(t => t.Dist / distDivide),
                 Time = b.Value.Max(t => t.Seconds),
                 BPM = (int)Math.Round(b.Value.Average(t => t.BPM)),
                 Steps = (int)Math.Round(b.Value.Average(t => t.Steps))
@@ -991,7 +996,7 @@ namespace MinoVex.Controllers
                                        Email = selectedUser.Email,
                                        Gender = selectedUser.Gender,
                                        DOB = selectedUser.DOB,
-                                       IsCoach = user.AccessLevel == 100,
+                                       IsCoach = selectedUser.AccessLevel == 100,
                                        AutoEmail = false,
                                        LastActivityDate = activites.Max(t => t.StartTime),
                                        DateCreated = selectedUser.DateCreated
@@ -1047,7 +1052,7 @@ namespace MinoVex.Controllers
                                        Email = selectedUser.Email,
                                        Gender = selectedUser.Gender,
                                        DOB = selectedUser.DOB,
-                                       IsCoach = user.AccessLevel == 100,
+                                       IsCoach = selectedUser.AccessLevel == 100,
                                        AutoEmail = false,
                                        LastActivityDate = activites.Max(t => t.StartTime),
                                        DateCreated = selectedUser.DateCreated
@@ -1418,7 +1423,7 @@ namespace MinoVex.Controllers
 
                     if (invitee != null)
                     {
-                        Body = EmailHelper.CreateCanceledInviteEmail(invitee, user);
+                        Body = EmailHelper.CreateCanceledInviteEmail(user, invitee);
                     }
 
                     mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
@@ -1776,6 +1781,7 @@ namespace MinoVex.Controllers
                     };
 
                     DBContext.RoutineAssigns.Add(routineAssign);
+                    DBContext.SaveChanges();
 
                     return Json(true);
                 }

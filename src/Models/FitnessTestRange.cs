@@ -140,7 +140,7 @@ namespace MinoVex.Models
                 if (age < 26)
                     return new Tuple<int, int>(-1, sex ? 31 : 27);
                 if (age < 36)
-                    return new Tuple<int, int>(-1, sex ? 29 : 27);
+                    return new Tuple<int, int>(-1, sex ? 29 : 25);
                 if (age < 46)
                     return new Tuple<int, int>(-1, sex ? 25 : 21);
                 if (age < 56)

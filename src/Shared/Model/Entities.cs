@@ -111,6 +111,8 @@ namespace Shared.Model
         public string RRI { get; set; }
         public DateTime DateCreated { get; set; }
 
+        // Left out of JSON copies (CloneList): it leads back to the activity's own BleDatas.
+        [Newtonsoft.Json.JsonIgnore]
         public virtual Activity Activity { get; set; }
     }
 
