@@ -292,8 +292,8 @@ namespace MinoVex.Tests
                 return JObject.Parse(response.Text());
             };
 
-            Assert.Equal("true", admin.Post("File/Check", "fileName", stem + ".txt").Text());
-            upload(stem.ToUpper() + ".TXT");
+            upload(stem.ToUpper() + ".TXT"); // the first upload makes the container, which Check expects
+            Assert.Equal("true", admin.Post("File/Check", "fileName", stem + "-other.txt").Text());
             var second = upload(stem + ".txt"); // same name in other case: replaces the first
             Assert.True((bool)second["success"]);
             Assert.EndsWith("/assets/" + stem + ".txt", (string)second["fileUri"]);
