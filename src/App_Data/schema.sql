@@ -85,7 +85,7 @@ CREATE TABLE PendingCoachInviteds (
 
 CREATE TABLE EmailSents (
   Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  ActivityId VARCHAR(128), DateCreated DATETIME(3) NOT NULL
+  ActivityId VARCHAR(128)
 );
 
 CREATE TABLE Firmwares (

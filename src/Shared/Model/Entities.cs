@@ -216,7 +216,6 @@ namespace Shared.Model
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int Id { get; set; }
         public string ActivityId { get; set; }
-        public DateTime DateCreated { get; set; }
     }
 
     public class Firmware
