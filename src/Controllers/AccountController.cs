@@ -63,13 +63,14 @@ namespace MinoVex.Controllers
 
         // The links in the invite mails (Account/Accept?Code=, Account/Decline?Code=). Code is a
         // PendingUserInvited.Id, or a PendingCoachInvited.Id when the mail came from Reinvite;
-        // an invite already declined or cancelled is no longer open.
+        // an invite already declined or cancelled, or one to an address with no account, is no
+        // longer open for acceptance.
         [HttpGet]
         public ActionResult Accept(string Code)
         {
             using (var db = ContextHandler.GetNewContext())
             {
-                var userInvite = db.PendingUserInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
+                var userInvite = db.PendingUserInviteds.FirstOrDefault(w => w.Id == Code && w.UserId != null && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
                 var coachInvite = db.PendingCoachInviteds.FirstOrDefault(w => w.Id == Code && w.Status != (int)Shared.Model.FriendRequestStatus.InviteDeclined);
                 ViewBag.Message = "This invitation does not exist or is no longer open.";
                 if (userInvite != null || coachInvite != null)

@@ -296,6 +296,7 @@ namespace MinoVex.Controllers
         }
 
         [HttpPost]
+        [ValidateInput(false)]
         public ActionResult SendEmail(EmailInfo emailInfo)
         {
             try

@@ -566,7 +566,7 @@ namespace MinoVex.Controllers
                     var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     var Points =
                         DBContext.Activities.Where(a => a.Type == (int)ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
-                                             .OrderByDescending(t => t.StartTime)
+                                             .OrderByDescending(t => t.StartTime).Take(10)
                                              .GroupJoin(DBContext.BleDatas,
                                                  activities => activities.Id,
                                                  data => data.ActivityId,
@@ -575,7 +575,7 @@ namespace MinoVex.Controllers
                                                      {
                                                          Key = DbFunctions.DiffSeconds(epoch, activities.StartTime.Value).ToString(),
                                                          Value = bleData.Average(t => t.BPM)
-                                                     }).Take(10);
+                                                     });
                     return Json(new
                     {
                         success = true,
@@ -588,7 +588,7 @@ namespace MinoVex.Controllers
                     var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     var Points =
                         DBContext.Activities.Where(a => a.Type == (int)ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
-                                             .OrderByDescending(t => t.StartTime)
+                                             .OrderByDescending(t => t.StartTime).Take(10)
                                              .GroupJoin(DBContext.BleDatas,
                                                  activities => activities.Id,
                                                  data => data.ActivityId,
@@ -597,7 +597,7 @@ namespace MinoVex.Controllers
                                                      {
                                                          Key = DbFunctions.DiffSeconds(epoch, activities.StartTime.Value).ToString(),
                                                          Value = bleData.OrderByDescending(t => t.DateCreated).FirstOrDefault().HRV.Value
-                                                     }).Take(10);
+                                                     });
                     return Json(new
                     {
                         success = true,
@@ -1816,6 +1816,7 @@ namespace MinoVex.Controllers
 
         [AddUserParameter("user")]
         [HttpPost]
+        [ValidateInput(false)]
         public ActionResult SendEmail(EmailInfo emailInfo, User user)
         {
             try

@@ -224,15 +224,18 @@ namespace MinoVex.Tests
         }
 
         [Fact]
-        public void SendEmailReachesTheCoach()
+        public void SendEmailWithMarkupReachesTheCoach()
         {
             var email = Portal.NewId("mailed") + "@example.test";
             var coach = Db.AddUser(email, 100);
             var subject = Portal.NewId("subject");
 
-            var result = Portal.Admin().Post("Coach/SendEmail", "coachid", coach, "subject", subject, "message", "Keep going");
+            var result = Portal.Admin().Post("Coach/SendEmail", "coachid", coach, "subject", subject, "message", "Keep <b>going</b>");
             Assert.True((bool)JObject.Parse(result.Text())["success"]);
-            Assert.Single(MailsTo(email, subject));
+            Assert.Contains("Keep <b>going</b>", MailsTo(email, subject).Single());
+            result = Portal.Admin().Post("User/SendEmail", "userId", coach, "subject", subject + "-user", "message", "Well <i>done</i>");
+            Assert.True((bool)JObject.Parse(result.Text())["success"]);
+            Assert.Contains("Well <i>done</i>", MailsTo(email, subject + "-user").Single());
         }
 
         [Fact]

@@ -93,6 +93,21 @@ namespace MinoVex.Tests
         }
 
         [Fact]
+        public void ListSearchAsThePagePostsItFindsTheRoutine()
+        {
+            var name = Portal.NewId("search");
+            var routine = AddRoutine(Portal.CoachId, name, 0, 0);
+            var coach = Portal.Coach();
+            var table = Regex.Match(coach.Get("Routine/List").Text(), "<table id=\"routines\".*?</table>", RegexOptions.Singleline).Value;
+            var columns = Regex.Match(table, "data-columns=\"([^\"]*)\"").Groups[1].Value.Split(',');
+            var headers = Regex.Matches(table, "<th( [^>]*)?>").Cast<Match>().Select(m => m.Value).ToArray();
+            var form = new List<string> { "draw", "1", "start", "0", "length", "50", "search[value]", name, "order[0][column]", "1", "order[0][dir]", "asc" };
+            for (int i = 0; i < columns.Length; i++)
+                form.AddRange(new[] { "columns[" + i + "][data]", columns[i], "columns[" + i + "][searchable]", headers[i].Contains("data-searchable=\"false\"") ? "false" : "true" });
+            Assert.Equal(routine, (string)Json(coach.Post("Routine/RowJSON", form.ToArray()))["data"].Single()["Id"]);
+        }
+
+        [Fact]
         public void CreateSavesTheRoutineWithItsItemsInOrder()
         {
             var coach = Portal.Coach();

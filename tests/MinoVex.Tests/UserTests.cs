@@ -353,6 +353,24 @@ namespace MinoVex.Tests
         }
 
         [Fact]
+        public void HeartAndMindHistoryIsTheLatestTenSessions()
+        {
+            var admin = Portal.Admin();
+            var user = Db.AddUser();
+            string latest = null;
+            for (int i = 1; i <= 12; i++)
+            {
+                latest = AddActivity(user, 6, Start.AddDays(i));
+                AddBle(latest, 10, 0, 60 + i, Start.AddDays(i), 40 + i, 1);
+            }
+            foreach (var history in new[] { "HRHistory", "HRVHistory" })
+            {
+                var values = Json(admin.Post("User/ActivityChartData", "Id", latest, "Property", history))["data"].Select(p => (double)p["Value"]).OrderBy(v => v);
+                Assert.Equal(Enumerable.Range(3, 10).Select(i => (history == "HRHistory" ? 60.0 : 40.0) + i), values);
+            }
+        }
+
+        [Fact]
         public void DisplayUnitControlSetsTheCookieThePagesRead()
         {
             var page = Portal.Admin().Get("User/Index").Text();
@@ -404,6 +422,20 @@ namespace MinoVex.Tests
             Assert.Equal(2L, Count("SELECT Status FROM PendingUserInviteds WHERE Id = @p0", codes[1]));
             Assert.Contains("no longer open", visitor.Get("Account/Accept?Code=" + codes[1]).Text());
             Assert.Equal(0L, Count("SELECT COUNT(*) FROM CoachAssigns WHERE UserId = @p0", users[1]));
+        }
+
+        [Fact]
+        public void InviteToAnAddressWithoutAnAccountIsNotAccepted()
+        {
+            var email = Portal.NewId("coach") + "@example.test";
+            var coachId = Db.AddUser(email, 100);
+            var coach = Portal.SignIn(email, "Secret123!");
+            var invited = Portal.NewId("nobody") + "@example.test";
+            Assert.True((bool)Json(coach.Post("User/Invite", "email", invited, "firstname", "No", "lastname", "Account"))["success"]);
+            var code = (string)Db.Scalar("SELECT Id FROM PendingUserInviteds WHERE UserEmail = @p0", invited);
+            Assert.Contains("does not exist", Portal.Client().Get("Account/Accept?Code=" + code).Text());
+            Assert.Equal(0L, Count("SELECT COUNT(*) FROM CoachAssigns WHERE CoachId = @p0", coachId));
+            Assert.Equal(HttpStatusCode.OK, coach.Get("User/CoachIndex").StatusCode);
         }
     }
 }
