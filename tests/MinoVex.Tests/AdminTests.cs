@@ -229,11 +229,12 @@ namespace MinoVex.Tests
             var email = Portal.NewId("mailed") + "@example.test";
             var coach = Db.AddUser(email, 100);
             var subject = Portal.NewId("subject");
+            var admin = Portal.Admin();
 
-            var result = Portal.Admin().Post("Coach/SendEmail", "coachid", coach, "subject", subject, "message", "Keep <b>going</b>");
+            var result = admin.Post("Coach/SendEmail", "coachid", coach, "subject", subject, "message", "Keep <b>going</b>");
             Assert.True((bool)JObject.Parse(result.Text())["success"]);
             Assert.Contains("Keep <b>going</b>", MailsTo(email, subject).Single());
-            result = Portal.Admin().Post("User/SendEmail", "userId", coach, "subject", subject + "-user", "message", "Well <i>done</i>");
+            result = admin.Post("User/SendEmail", "userId", coach, "subject", subject + "-user", "message", "Well <i>done</i>");
             Assert.True((bool)JObject.Parse(result.Text())["success"]);
             Assert.Contains("Well <i>done</i>", MailsTo(email, subject + "-user").Single());
         }
