@@ -25,6 +25,13 @@ namespace MinoVex.Controllers
         private static OrderedDictionary<string, string> genders;
         private DataTableViewHelper tableModel = new DataTableViewHelper();
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
+
         static CoachController()
         {
             activityTypes = new OrderedDictionary<string, string>();
@@ -204,12 +211,14 @@ namespace MinoVex.Controllers
 
                     if (coachassign != null && coachassign.Any())
                     {
-                        results.Add(coachassign.First().User.FirstName + " " +
-                                        coachassign.First().User.LastName,
-                                        coachassign != null);
+                        results[coachassign.First().User.FirstName + " " +
+                                        coachassign.First().User.LastName] =
+                                        coachassign != null;
 
                         dbContext.CoachAssigns.RemoveRange(coachassign);
                     }
+                    else
+                        results[id ?? string.Empty] = false;
                 }
 
                 dbContext.SaveChanges();
@@ -233,8 +242,8 @@ namespace MinoVex.Controllers
                 if (user != null) { 
                     user.isEnabled = false;
                 }
-                results.Add(user.FirstName + " - " + user.LastName,
-                                       !(user.isEnabled));
+                results.Add(user != null ? user.FirstName + " - " + user.LastName : id ?? string.Empty,
+                                       user != null && !(user.isEnabled));
                 
             }
             catch (Exception)
@@ -261,8 +270,8 @@ namespace MinoVex.Controllers
                 {
                     user.isEnabled = true;
                 }
-                results.Add(user.FirstName + " - " + user.LastName,
-                                       user.isEnabled);
+                results.Add(user != null ? user.FirstName + " - " + user.LastName : id ?? string.Empty,
+                                       user != null && user.isEnabled);
                 
             }
             catch (Exception)
@@ -311,7 +320,7 @@ namespace MinoVex.Controllers
                 SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                 NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = credentials;
-                smtp.Send(mail);
+                using (mail) using (smtp) smtp.Send(mail);
                 return Json(new { success = true });
              }
             catch (Exception)

@@ -45,6 +45,7 @@ namespace MinoVex.Controllers
             catch (Exception e)
             {
                 exception = e.ToString();
+                Response.StatusCode = 500;
 
                 return Json(exception);
             }
@@ -91,7 +92,7 @@ namespace MinoVex.Controllers
         {
             string prefix = "";
             var client = _client.GetContainerReference("assets");
-            var list = client.ListBlobs(prefix, true).Where(b => b.Uri.LocalPath.Substring(b.Uri.LocalPath.LastIndexOf('/') +1).ToLower().Contains(q.ToLower()));
+            var list = client.ListBlobs(prefix, true).Where(b => b.Uri.LocalPath.Substring(b.Uri.LocalPath.LastIndexOf('/') +1).ToLower().Contains((q ?? "").ToLower()));
 
             if(fileTypes!=null)
             {

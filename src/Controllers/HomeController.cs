@@ -200,7 +200,7 @@ namespace MinoVex.Controllers
             SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
-            smtpClient.Send(mail);
+            using (mail) using (smtpClient) smtpClient.Send(mail);
         }
 
         [NonAction]
@@ -233,7 +233,7 @@ namespace MinoVex.Controllers
             SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
-            smtpClient.Send(mail);
+            using (mail) using (smtpClient) smtpClient.Send(mail);
         }
 
 
@@ -271,7 +271,7 @@ namespace MinoVex.Controllers
             SmtpClient smtpClient = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             NetworkCredential credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
             smtpClient.Credentials = credentials;
-            smtpClient.Send(mail);
+            using (mail) using (smtpClient) smtpClient.Send(mail);
 
         }
 

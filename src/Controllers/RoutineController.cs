@@ -85,7 +85,7 @@ namespace MinoVex.Controllers
 
             var remindersCompleted = 0;
 
-            if (r.Category == (int)RoutineCategory.Forward)
+            if (r.Category == (int)RoutineCategory.Forward && r.RoutineItems.Any())
             {
                 var routineItem = r.RoutineItems.FirstOrDefault();
                 remindersCompleted = DBContext.Activities
@@ -195,7 +195,7 @@ namespace MinoVex.Controllers
                     ActivitiesCompleted = t.Activities.Count(w => routineItemIds.Contains(w.RoutineItemId))
                 });
 
-            if (routine.Category == (int)RoutineCategory.Forward)
+            if (routine.Category == (int)RoutineCategory.Forward && routine.RoutineItems.Any())
             {
                 var routineItem = routine.RoutineItems.FirstOrDefault();
                 IQ = DBContext.Users.Where(t =>
@@ -243,7 +243,7 @@ namespace MinoVex.Controllers
                     ActivitiesCompleted = t.Activities.Count(w => routineItemIds.Contains(w.RoutineItemId))
                 });
 
-            if (routine.Category == (int)RoutineCategory.Forward)
+            if (routine.Category == (int)RoutineCategory.Forward && routine.RoutineItems.Any())
             {
                 var routineItem = routine.RoutineItems.FirstOrDefault();
                 IQ = DBContext.Users.Where(t =>

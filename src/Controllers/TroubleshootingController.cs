@@ -44,6 +44,7 @@ namespace MinoVex.Controllers
         }
 
         [HttpPost]
+        [AccessPrivilegesFilter(UserPermissions.ADMIN_PERMISSION)]
         public ActionResult IncompleteActivityRowJSON(DTParameters dtParams, FormCollection formData)
         {
             var activitiesIQuarable = DBContext.Activities.Where(w => w.BleDatas.Any() == false);
@@ -68,6 +69,7 @@ namespace MinoVex.Controllers
         }
 
         [HttpPost]
+        [AccessPrivilegesFilter(UserPermissions.ADMIN_PERMISSION)]
         public ActionResult DeletedActivityRowJSON(DTParameters dtParams, FormCollection formData)
         {
             var activitiesIQuarable = DBContext.Activities.Where(w => w.IsDeleted == true);
@@ -122,6 +124,8 @@ namespace MinoVex.Controllers
             public DateTime DateModified { get; set; }
         }
         
+        [HttpPost]
+        [AccessPrivilegesFilter(UserPermissions.ADMIN_PERMISSION)]
         public ActionResult RestoreActivity(string[] ids)
         {
             var resultDictionary = new Dictionary<string, bool>();
@@ -139,7 +143,7 @@ namespace MinoVex.Controllers
                             activity.DateModified = DateTime.UtcNow;
                         }
 
-                        resultDictionary.Add(activity != null ? $"{activity.Title} - {activity.StartTime.Value.ToString("dd/MM/yyyy")}" : id ?? string.Empty, activity != null);
+                        resultDictionary[activity != null ? $"{activity.Title} - {activity.StartTime.Value.ToString("dd/MM/yyyy")}" : id ?? string.Empty] = activity != null;
                     }
                     catch (Exception e)
                     {

@@ -223,6 +223,11 @@ namespace MinoVex.Controllers
 
             SetupActivityTableFilters();
             string UserId = formData["ContextData[UserId]"];
+            if (!((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin)
+                && !DBContext.CoachAssigns.Any(t => t.UserId == UserId && t.CoachId == user.Id))
+            {
+                return new HttpUnauthorizedResult();
+            }
 
             // Custom, because we are given string data. We need to compile a proper datetime.
             IQueryable<Activity> query;
@@ -292,9 +297,11 @@ namespace MinoVex.Controllers
                 activityTypes);
         }
 
-        public ActionResult DeleteActivity(string[] ids)
+        [AddUserParameter("user")]
+        public ActionResult DeleteActivity(string[] ids, User user)
         {
             var results = new Dictionary<string, bool>();
+            var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
 
             if (ids != null && ids.Length > 0)
             {
@@ -303,16 +310,16 @@ namespace MinoVex.Controllers
                     try
                     {
                         var activity =
-                        DBContext.Activities.FirstOrDefault(t => t.Id == id);
+                        DBContext.Activities.FirstOrDefault(t => t.Id == id && (IsAdmin || t.User.CoachAssigns.Any(x => x.CoachId == user.Id)));
                         if (activity != null)
                         {
                             activity.IsDeleted = true;
                             activity.DateModified = DateTime.UtcNow;
                         }
 
-                        results.Add(activity != null
+                        results[activity != null
                             ? $"{activity.Title} - {activity.StartTime.Value.ToString("dd/MM/yyyy")}"
-                            : id, activity != null);
+                            : id] = activity != null;
 
                     }
                     catch (Exception)
@@ -332,9 +339,11 @@ namespace MinoVex.Controllers
             });
         }
 
-        public ActionResult PermDeleteActivity(string[] ids)
+        [AddUserParameter("user")]
+        public ActionResult PermDeleteActivity(string[] ids, User user)
         {
             var results = new Dictionary<string, bool>();
+            var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
 
             if (ids != null && ids.Length > 0)
             {
@@ -343,7 +352,7 @@ namespace MinoVex.Controllers
                     try
                     {
                         var activity =
-                            DBContext.Activities.FirstOrDefault(t => t.Id == id);
+                            DBContext.Activities.FirstOrDefault(t => t.Id == id && (IsAdmin || t.User.CoachAssigns.Any(x => x.CoachId == user.Id)));
                         if (activity != null)
                         {
                             // Remove ble data
@@ -356,9 +365,9 @@ namespace MinoVex.Controllers
                             DBContext.SaveChanges();
                         }
 
-                        results.Add(activity != null
+                        results[activity != null
                             ? $"{activity.Title} - {activity.StartTime.Value.ToString("dd/MM/yyyy")}"
-                            : id, activity != null);
+                            : id] = activity != null;
                     }
                     catch (Exception)
                     {
@@ -383,7 +392,7 @@ namespace MinoVex.Controllers
         {
             var results = new List<ActionResult>();
 
-            var bleData = DBContext.Activities.FirstOrDefault(t => t.Id == Id).BleDatas.ToList();
+            var bleData = DBContext.Activities.FirstOrDefault(t => t.Id == Id)?.BleDatas.ToList();
 
             foreach (var property in Properties)
             {
@@ -625,7 +634,7 @@ namespace MinoVex.Controllers
         {
             var results = new List<ActionResult>();
 
-            var bleData = DBContext.Activities.FirstOrDefault(t => t.Id == Id).BleDatas.ToList();
+            var bleData = DBContext.Activities.FirstOrDefault(t => t.Id == Id)?.BleDatas.ToList();
 
             foreach (var property in Properties)
             {
@@ -961,6 +970,11 @@ namespace MinoVex.Controllers
         [AddUserParameter("user")]
         public ActionResult RowJSON(DTParameters dtParams, FormCollection formData, User user)
         {
+            if (!((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin))
+            {
+                return new HttpUnauthorizedResult();
+            }
+
             SetupUserTableFilters();
 
             // Custom, because we are given string data. We need to compile a proper datetime.
@@ -1179,7 +1193,7 @@ namespace MinoVex.Controllers
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
-                    smtp.Send(mail);
+                    using (mail) using (smtp) smtp.Send(mail);
 
                     return Json(new
                     {
@@ -1266,7 +1280,7 @@ namespace MinoVex.Controllers
                 NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = NetworkCred;
 
-                smtp.Send(mail);
+                using (mail) using (smtp) smtp.Send(mail);
 
                 return Json(new
                 {
@@ -1321,7 +1335,7 @@ namespace MinoVex.Controllers
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
-                    smtp.Send(mail);
+                    using (mail) using (smtp) smtp.Send(mail);
 
                     return Json(new
                     {
@@ -1374,7 +1388,7 @@ namespace MinoVex.Controllers
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
-                    smtp.Send(mail);
+                    using (mail) using (smtp) smtp.Send(mail);
 
                     return Json(new
                     {
@@ -1431,7 +1445,7 @@ namespace MinoVex.Controllers
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
-                    smtp.Send(mail);
+                    using (mail) using (smtp) smtp.Send(mail);
 
                     return Json(new
                     {
@@ -1496,8 +1510,9 @@ namespace MinoVex.Controllers
 
                 // Add Routine to activity
                 var activityList = new List<RoutineAssign>();
+                var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
 
-                foreach (var id in UserIds)
+                foreach (var id in UserIds.Where(u => IsAdmin || user.UserAssigns.Any(x => x.UserId == u)))
                 {
                     var activity = new RoutineAssign
                     {
@@ -1535,7 +1550,9 @@ namespace MinoVex.Controllers
             try
             {
                 var date = DateTime.UtcNow.AddDays(-7);
-                var Activities = DBContext.Activities.Where(w => UserIds.Contains(w.UserId) && w.EndTime > date).ToList();
+                var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
+                var Activities = DBContext.Activities.Where(w => UserIds.Contains(w.UserId) && w.EndTime > date
+                    && (IsAdmin || w.User.CoachAssigns.Any(x => x.CoachId == user.Id))).ToList();
 
                 if (Activities.Count() > 0)
                 {
@@ -1551,7 +1568,7 @@ namespace MinoVex.Controllers
                     NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                     smtp.Credentials = NetworkCred;
 
-                    smtp.Send(mail);
+                    using (mail) using (smtp) smtp.Send(mail);
 
                     return Json(new
                     {
@@ -1821,7 +1838,8 @@ namespace MinoVex.Controllers
         {
             try
             {
-                var recipient = DBContext.Users.FirstOrDefault(w => w.Id == emailInfo.userId);
+                var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
+                var recipient = DBContext.Users.FirstOrDefault(w => w.Id == emailInfo.userId && (IsAdmin || w.CoachAssigns.Any(x => x.CoachId == user.Id)));
 
                 MailMessage mail = new MailMessage();
                 mail.To.Add(new MailAddress(recipient.Email, ""));
@@ -1841,7 +1859,7 @@ namespace MinoVex.Controllers
                 NetworkCredential NetworkCred = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                 smtp.Credentials = NetworkCred;
 
-                smtp.Send(mail);
+                using (mail) using (smtp) smtp.Send(mail);
 
                 return Json(new
                 {

@@ -1,8 +1,9 @@
 /*
  * Gives portal controllers one lazily created database context per controller instance and
- * disposes it after the result has run. It also stores the signed-in user's access level in
- * ViewData for views. Controllers deriving from ContextController inherit two filters. The access
- * check runs first, as an authorization filter, and admits only Assistant, Viewer or Admin users.
+ * disposes it after the result has run, or with the controller when none runs. It also stores
+ * the signed-in user's access level in ViewData for views. Controllers deriving from
+ * ContextController inherit two filters. The access check runs first, as an authorization filter,
+ * and admits only Assistant, Viewer or Admin users.
  * PermissionLevelData then runs as an action filter and reuses the same DBContext, so one context
  * serves both lookups and the action.
  */
@@ -51,6 +52,16 @@ namespace MinoVex.Helpers
         {
             if (dbContext != null)
                 dbContext.Dispose();
+        }
+
+        /// <summary>
+        /// Also runs when an action throws and no result executes.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && dbContext != null)
+                dbContext.Dispose();
+            base.Dispose(disposing);
         }
 
         [System.AttributeUsage(System.AttributeTargets.Class | System.AttributeTargets.Method)]

@@ -34,7 +34,7 @@ namespace MinoVex.Helpers
             foreach (var kvp in IDNames)
             {
                 filterHTML += $@"
-                        <option value='{kvp.Key}'>{kvp.Value}</option>";
+                        <option value='{HttpUtility.HtmlAttributeEncode(kvp.Key)}'>{HttpUtility.HtmlEncode(kvp.Value)}</option>";
             }
             filterHTML += @"
                     </select>
@@ -98,7 +98,7 @@ namespace MinoVex.Helpers
 
                 foreach (var col in dtParams.Columns)
                 {
-                    if (col.Searchable && IsPropertyPath(typeof(T), col.Data))
+                    if (col.Searchable && IsPropertyPath(typeof(T), col.Data, typeof(string)))
                     {
                         string data = col.Data;
                         if (dynamicQuery == "")
@@ -158,7 +158,7 @@ namespace MinoVex.Helpers
             return result;
         }
 
-        private static bool IsPropertyPath(Type type, string path)
+        private static bool IsPropertyPath(Type type, string path, Type leafType = null)
         {
             if (string.IsNullOrEmpty(path))
                 return false;
@@ -169,7 +169,7 @@ namespace MinoVex.Helpers
                     return false;
                 type = property.PropertyType;
             }
-            return true;
+            return leafType == null || type == leafType;
         }
     }
 }

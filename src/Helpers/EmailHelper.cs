@@ -104,7 +104,7 @@ namespace MinoVex.Helpers
                     "-->" +
                     "</head>" +
                     "<body style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100% !important;height: 100%;margin: 0;line-height: 1.4;background-color: #F2F4F6;color: #74787E;-webkit-text-size-adjust: none'>" +
-                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>Use this link to reset your password. The link is only valid for 24 hours.</span>" +
+                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>You have been invited to connect with your coach on MinoVex.</span>" +
                     "<table class='email-wrapper' width='100%' cellpadding='0' cellspacing='0' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100%;margin: 0;padding: 0;-premailer-width: 100%;-premailer-cellpadding: 0;-premailer-cellspacing: 0;background-color: #F2F4F6'>" +
                         "<tr style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
                         "<td align='center' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
@@ -147,7 +147,6 @@ namespace MinoVex.Helpers
                                       "</td>" +
                                     "</tr>" +
                                   "</table>" +
-                                "</table>" +
                                 "</td>" +
                             "</tr>" +
                             "</table>" +
@@ -184,7 +183,7 @@ namespace MinoVex.Helpers
                     "-->" +
                     "</head>" +
                     "<body style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100% !important;height: 100%;margin: 0;line-height: 1.4;background-color: #F2F4F6;color: #74787E;-webkit-text-size-adjust: none'>" +
-                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>Use this link to reset your password. The link is only valid for 24 hours.</span>" +
+                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>You have been invited to use the MinoVex App.</span>" +
                     "<table class='email-wrapper' width='100%' cellpadding='0' cellspacing='0' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100%;margin: 0;padding: 0;-premailer-width: 100%;-premailer-cellpadding: 0;-premailer-cellspacing: 0;background-color: #F2F4F6'>" +
                         "<tr style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
                         "<td align='center' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
@@ -278,7 +277,7 @@ namespace MinoVex.Helpers
                     "-->" +
                     "</head>" +
                     "<body style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100% !important;height: 100%;margin: 0;line-height: 1.4;background-color: #F2F4F6;color: #74787E;-webkit-text-size-adjust: none'>" +
-                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>Use this link to reset your password. The link is only valid for 24 hours.</span>" +
+                    "<span class='preheader' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;display: none !important'>You have been invited to be a coach on MinoVex.</span>" +
                     "<table class='email-wrapper' width='100%' cellpadding='0' cellspacing='0' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;width: 100%;margin: 0;padding: 0;-premailer-width: 100%;-premailer-cellpadding: 0;-premailer-cellspacing: 0;background-color: #F2F4F6'>" +
                         "<tr style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
                         "<td align='center' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +

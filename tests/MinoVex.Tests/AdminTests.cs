@@ -105,6 +105,10 @@ namespace MinoVex.Tests
             Assert.Equal(7, (int)table["draw"]);
             Assert.Equal(2, (int)table["recordsFiltered"]);
             Assert.Equal(new[] { token + " beta", token + " alpha" }, Column(table, "Title"));
+            // DataTables' default: every column searchable, numbers and dates too
+            Assert.Equal(2, (int)Table(admin, "Activity/ActivityRowJSON", token, "Title,Type,StartTime,Seconds,UserId",
+                "Filters[0][Name]", "Activity Type_filter", "Filters[0][Value]", "1",
+                "ContextData[StartDate]", now.AddDays(-2).ToString("yyyy-MM-dd"), "ContextData[EndDate]", now.ToString("yyyy-MM-dd"))["recordsFiltered"]);
         }
 
         [Fact]
@@ -130,14 +134,18 @@ namespace MinoVex.Tests
             var user = Db.AddUser();
             var token = Portal.NewId("del");
             var deleted = AddActivity(user, 0, token + " deleted", DateTime.UtcNow, true);
+            var twin = AddActivity(user, 0, token + " deleted", DateTime.UtcNow, true); // same title, same day
 
             var admin = Portal.Admin();
             Assert.Equal(HttpStatusCode.OK, admin.Get("Troubleshooting/DeletedActivities").StatusCode);
-            Assert.Equal(new[] { deleted }, Column(Table(admin, "Troubleshooting/DeletedActivityRowJSON", token, "Title,UserEmail"), "Id"));
+            Assert.Equal(new[] { deleted, twin }.OrderBy(id => id), Column(Table(admin, "Troubleshooting/DeletedActivityRowJSON", token, "Title,UserEmail"), "Id").OrderBy(id => id));
 
-            var restore = JObject.Parse(admin.Post("Troubleshooting/RestoreActivity", "ids", deleted).Text());
+            admin.Get("Troubleshooting/RestoreActivity?ids=" + deleted); // a link restores nothing
+            Assert.True(Convert.ToBoolean(Db.Scalar("SELECT IsDeleted FROM Activities WHERE Id = @p0", deleted)));
+            var restore = JObject.Parse(admin.Post("Troubleshooting/RestoreActivity", "ids", deleted, "ids", twin).Text());
             Assert.Equal(0, (int)restore["count"]);
             Assert.False(Convert.ToBoolean(Db.Scalar("SELECT IsDeleted FROM Activities WHERE Id = @p0", deleted)));
+            Assert.False(Convert.ToBoolean(Db.Scalar("SELECT IsDeleted FROM Activities WHERE Id = @p0", twin)));
             Assert.Empty(Table(admin, "Troubleshooting/DeletedActivityRowJSON", token, "Title,UserEmail")["data"]);
         }
 
@@ -321,6 +329,11 @@ namespace MinoVex.Tests
             var rows = coach.Post("Activity/ActivityRowJSON", "draw", "1", "length", "10", "search[value]", "");
             Assert.Equal(HttpStatusCode.Found, rows.StatusCode);
             Assert.Contains("/Account/Login", rows.Headers.Location.ToString());
+            foreach (var table in new[] { "Troubleshooting/IncompleteActivityRowJSON", "Troubleshooting/DeletedActivityRowJSON" })
+                Assert.Equal(HttpStatusCode.Forbidden, coach.Post(table, "draw", "1", "length", "10", "search[value]", "", "columns[0][data]", "Title", "order[0][column]", "0", "order[0][dir]", "asc").StatusCode);
+            var deleted = AddActivity(Db.AddUser(), 0, "deleted", DateTime.UtcNow, true);
+            Assert.Equal(HttpStatusCode.Forbidden, coach.Post("Troubleshooting/RestoreActivity", "ids", deleted).StatusCode);
+            Assert.True(Convert.ToBoolean(Db.Scalar("SELECT IsDeleted FROM Activities WHERE Id = @p0", deleted)));
         }
     }
 }

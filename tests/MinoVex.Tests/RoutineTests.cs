@@ -259,6 +259,13 @@ namespace MinoVex.Tests
             Assert.Equal(2, Rows(coach, "ActivityRowJSON", "Title", "TableFilterID", routine + "-0", "ContextData[RoutineId]", routine)["data"].Count());
             Assert.Equal(2, (int)Rows(coach, "CompletedUserRowJSON", "Username", "ContextData[RoutineId]", routine)["data"].Single()["ActivitiesCompleted"]);
             Assert.Equal("0%", (string)Rows(coach, "NotCompletedUserRowJSON", "Username", "ContextData[RoutineId]", routine)["data"].Single()["RoutineProgress"]);
+
+            // Saved without items: no reminder window to count in
+            var empty = AddRoutine(Portal.CoachId, "forward, no items", 8);
+            Assign(empty, idle);
+            Assert.Equal(HttpStatusCode.OK, coach.Get("Routine/Activities/" + empty).StatusCode);
+            Assert.Equal(new[] { idle }, Users(coach, "CompletedUserRowJSON", empty));
+            Assert.Empty(Users(coach, "NotCompletedUserRowJSON", empty));
         }
 
         [Fact]

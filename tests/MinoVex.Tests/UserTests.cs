@@ -215,6 +215,17 @@ namespace MinoVex.Tests
             Assert.False((bool)Json(coach.Post("User/CreateRoutineAttachment", "userId", athlete, "routineId", routine)));
             Assert.False((bool)Json(coach.Post("User/DeleteCoachAttachment", "id", (string)Db.Scalar("SELECT Id FROM CoachAssigns WHERE UserId = @p0", athlete))));
             Assert.Equal(1L, Count("SELECT COUNT(*) FROM CoachAssigns WHERE UserId = @p0", athlete));
+
+            var run = AddActivity(athlete, 0, DateTime.UtcNow.AddDays(-1));
+            Assert.NotEqual(HttpStatusCode.OK, coach.Post("User/ActivityRowJSON", "draw", "1", "length", "10", "search[value]", "", "ContextData[UserId]", athlete).StatusCode);
+            Assert.NotEqual(HttpStatusCode.OK, coach.Post("User/RowJSON", "draw", "1", "length", "10", "search[value]", "").StatusCode);
+            Assert.Equal(1, (int)Json(coach.Post("User/DeleteActivity", "ids", run))["success"]);
+            Assert.Equal(1, (int)Json(coach.Post("User/PermDeleteActivity", "ids", run))["success"]);
+            Assert.Equal(0L, Count("SELECT IsDeleted FROM Activities WHERE Id = @p0", run));
+            Assert.False((bool)Json(coach.Post("User/SendReport", "UserIds", athlete))["success"]);
+            Assert.False((bool)Json(coach.Post("User/SendEmail", "userId", athlete, "subject", "s", "message", "m"))["success"]);
+            Assert.True((bool)Json(coach.Post("User/SendReminder", "UserIds", athlete, "EndDate", "2030-01-31"))["success"]);
+            Assert.Equal(0L, Count("SELECT COUNT(*) FROM RoutineAssigns WHERE UserId = @p0", athlete));
         }
 
         [Fact]
@@ -411,6 +422,7 @@ namespace MinoVex.Tests
                 users.Add(Db.AddUser(email));
                 Assert.True((bool)Json(coach.Post("User/Invite", "email", email, "firstname", "", "lastname", ""))["success"]);
                 codes.Add(Regex.Match(MailsTo(email).Single(), "Account/Accept\\?Code=([0-9a-f-]+)").Groups[1].Value);
+                Assert.DoesNotContain("reset your password", MailsTo(email).Single());
             }
             var visitor = Portal.Client();
             Assert.Contains("You have accepted", visitor.Get("Account/Accept?Code=" + codes[0]).Text());

@@ -23,6 +23,12 @@ namespace MinoVex.Controllers.Api {
     public class ActivityController : ApiController {
         private MinoVexEntities dbContext = new MinoVexEntities();
 
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
+
 
         [HttpPost]
         [Route("")]
@@ -77,7 +83,7 @@ namespace MinoVex.Controllers.Api {
                                 SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
                                 System.Net.NetworkCredential credentials = new System.Net.NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
                                 smtp.Credentials = credentials;
-                                smtp.Send(mail);
+                                using (mail) using (smtp) smtp.Send(mail);
 
                                 dbContext.EmailSents.Add(new EmailSent {
                                     ActivityId = details.Id

@@ -20,6 +20,12 @@ namespace MinoVex.Controllers.Api {
     public class BLEDataController : ApiController {
         private MinoVexEntities dbContext = new MinoVexEntities();
 
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
+
         [HttpPost]
         [Route("")]
         public async Task<HttpResponseMessage> Post() {

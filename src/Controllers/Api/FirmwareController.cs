@@ -14,6 +14,12 @@ namespace MinoVex.Controllers.Api {
     public class FirmwareController : ApiController {
         private MinoVexEntities dbContext = new MinoVexEntities();
 
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
+
         [HttpGet]
         [Route("")]
         public IHttpActionResult Get(int versionNumber) {

@@ -19,6 +19,12 @@ namespace MinoVex.Controllers.Api {
     [RoutePrefix("api/Routine")]
     public class RoutineController : ApiController {
         private MinoVexEntities dbContext = new MinoVexEntities();
+
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
         
         // GET api/<controller>
         public IEnumerable<APIRoutine> Get(string userId, string dateModified) {

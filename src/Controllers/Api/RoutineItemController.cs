@@ -14,6 +14,12 @@ namespace MinoVex.Controllers.Api {
     [RoutePrefix("api/RoutineItem")]
     public class RoutineItemController : ApiController {
         private MinoVexEntities dbContext = new MinoVexEntities();
+
+        protected override void Dispose(bool disposing) {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
         
         // GET api/<controller>
         public IEnumerable<APIRoutineItem> Get(string routineId, string dateModified) {

@@ -22,6 +22,13 @@ namespace MinoVex.Controllers.Api
     {
         private MinoVexEntities dbContext = new MinoVexEntities();
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                dbContext.Dispose();
+            base.Dispose(disposing);
+        }
+
         public string SetupResetEmail(string Email)
         {
             var User = dbContext.Users.FirstOrDefault(f => f.Email == Email);
@@ -144,6 +151,9 @@ namespace MinoVex.Controllers.Api
                 Request.Content.ReadAsStreamAsync().Result,
                 Request.Content,
                 null) as APIUserCreate;
+
+            if (details == null)
+                return Request.CreateResponse(HttpStatusCode.BadRequest);
                         
             // Get the user
             var existingUser = dbContext.Users
@@ -196,6 +206,9 @@ namespace MinoVex.Controllers.Api
                 Request.Content,
                 null) as APILoginInput;
 
+            if (details == null)
+                return Request.CreateResponse(HttpStatusCode.BadRequest);
+
             // Get the user
             var user = this.dbContext.Users
                 .Where(w => w.Email == details.Username && w.Password == details.Password)
@@ -239,7 +252,7 @@ namespace MinoVex.Controllers.Api
             mail.AlternateViews.Add(AlternateView.CreateAlternateViewFromString(Body, null, "text/html"));
             SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]));
             smtp.Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
-            smtp.Send(mail);
+            using (mail) using (smtp) smtp.Send(mail);
 
             return Request.CreateResponse();
         }
@@ -254,7 +267,12 @@ namespace MinoVex.Controllers.Api
                 Request.Content,
                 null) as APIUser;
 
+            if (details == null)
+                return Request.CreateResponse(HttpStatusCode.BadRequest);
+
             User User = dbContext.Users.FirstOrDefault(f => f.Id == details.Id);
+            if (User == null)
+                return Request.CreateResponse(HttpStatusCode.NotFound);
             User.DateCreated = DateTime.Parse(details.DateCreated, null, System.Globalization.DateTimeStyles.RoundtripKind);
             User.DateModified = DateTime.Parse(details.DateModified, null, System.Globalization.DateTimeStyles.RoundtripKind);
             User.DOB = DateTime.Parse(details.DOB, null, System.Globalization.DateTimeStyles.RoundtripKind);
