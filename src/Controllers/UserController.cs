@@ -133,9 +133,10 @@ namespace MinoVex.Controllers
         {
             ViewData["UserName"] = string.Format("{0} {1}", user.FirstName, user.LastName);
             ViewBag.DisplayUnit = displayUnit;
+            var IsAdmin = ((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin);
 
             var activity =
-                DBContext.Activities.FirstOrDefault(t => t.Id == id);
+                DBContext.Activities.FirstOrDefault(t => t.Id == id && (IsAdmin || t.User.CoachAssigns.Any(x => x.CoachId == user.Id)));
 
             if(activity == null)
             {

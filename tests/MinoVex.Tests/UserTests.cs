@@ -217,6 +217,7 @@ namespace MinoVex.Tests
             Assert.Equal(1L, Count("SELECT COUNT(*) FROM CoachAssigns WHERE UserId = @p0", athlete));
 
             var run = AddActivity(athlete, 0, DateTime.UtcNow.AddDays(-1));
+            Assert.Equal(HttpStatusCode.NotFound, coach.Get("User/Activity/" + run).StatusCode);
             Assert.NotEqual(HttpStatusCode.OK, coach.Post("User/ActivityRowJSON", "draw", "1", "length", "10", "search[value]", "", "ContextData[UserId]", athlete).StatusCode);
             Assert.NotEqual(HttpStatusCode.OK, coach.Post("User/RowJSON", "draw", "1", "length", "10", "search[value]", "").StatusCode);
             Assert.Equal(1, (int)Json(coach.Post("User/DeleteActivity", "ids", run))["success"]);
