@@ -29,7 +29,6 @@ namespace MinoVex.Controllers.Api {
             base.Dispose(disposing);
         }
 
-
         [HttpPost]
         [Route("")]
         public async Task<HttpResponseMessage> Post() {
