@@ -1849,7 +1849,7 @@ namespace MinoVex.Controllers
 
                 string Body = emailInfo.message;
 
-                if (((UserPermissions)user.AccessLevel).MatchesPermission(UserPermissions.UserAdmin))
+                if (IsAdmin)
                 {
                     Body = EmailHelper.CreateAdminEmail(emailInfo.message);
                     mail.From = new MailAddress("support@fitnessportal.example", "MinoVex");
