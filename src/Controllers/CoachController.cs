@@ -90,7 +90,7 @@ namespace MinoVex.Controllers
         {
             SetupUserTableFilters();
 
-            var results = (from user in dbContext.Users.Where(w => w.AccessLevel == 100)
+            var results = (from user in dbContext.Users.Where(w => w.AccessLevel == (int)UserPermissions.Coach)
                            join coachAssigns in dbContext.CoachAssigns on user.Id equals coachAssigns.CoachId
                                into coaches
                            select new AdminViewCoach

@@ -136,7 +136,7 @@ namespace MinoVex.Controllers
                 //Get data for email
                 DateTime now = DateTime.UtcNow;
                 DateTime then = now.AddDays(-1);
-                var routineItems = DBContext.RoutineItems.Where(w => w.EndDate < now && w.EndDate > then && w.ActivityType != ActivityType.Running && w.ActivityType != ActivityType.Reminder).ToList();
+                var routineItems = DBContext.RoutineItems.Where(w => w.EndDate < now && w.EndDate > then && w.ActivityType != ActivityType.Rest && w.ActivityType != ActivityType.Reminder).ToList();
                 var routineIds = routineItems.Select(s => s.RoutineId).Distinct().ToList();
                 var routines = DBContext.Routines.Where(w => w.RoutineItems.Where(a => a.EndDate < now).Count() == w.RoutineItems.Count() && routineIds.Contains(w.Id)).ToList();
 
@@ -244,7 +244,7 @@ namespace MinoVex.Controllers
             User coach = DBContext.Users.FirstOrDefault(w => w.Id == routine.CoachId);
 
             //Check if users have completed the routine
-            var routineItemIds = routine.RoutineItems.Where(w => w.ActivityType != ActivityType.Running).Select(s => s.Id).ToList();
+            var routineItemIds = routine.RoutineItems.Where(w => w.ActivityType != ActivityType.Rest).Select(s => s.Id).ToList();
 
             //Get users of routine
             var userIds = routine.RoutineAssigns.Select(s => s.UserId).ToList();

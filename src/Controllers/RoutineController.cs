@@ -65,7 +65,7 @@ namespace MinoVex.Controllers
             }
 
             var routineItemIds = r.RoutineItems
-                .Where(w => w.ActivityType != 7)
+                .Where(w => w.ActivityType != ActivityType.Rest)
                 .Select(s => s.Id)
                 .ToList();
             
@@ -180,7 +180,7 @@ namespace MinoVex.Controllers
             }
 
             var routineItemIds = routine.RoutineItems
-                .Where(w => w.ActivityType != 7)
+                .Where(w => w.ActivityType != ActivityType.Rest)
                 .Select(s => s.Id)
                 .ToList();
 
@@ -226,7 +226,7 @@ namespace MinoVex.Controllers
             }
 
             var routineItemIds = routine.RoutineItems
-                .Where(w => w.ActivityType != 7)
+                .Where(w => w.ActivityType != ActivityType.Rest)
                 .Select(s => s.Id)
                 .ToList();
 

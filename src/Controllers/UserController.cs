@@ -1011,7 +1011,7 @@ namespace MinoVex.Controllers
                                        Email = selectedUser.Email,
                                        Gender = selectedUser.Gender,
                                        DOB = selectedUser.DOB,
-                                       IsCoach = selectedUser.AccessLevel == 100,
+                                       IsCoach = selectedUser.AccessLevel == (int)UserPermissions.Coach,
                                        AutoEmail = false,
                                        LastActivityDate = activites.Max(t => t.StartTime),
                                        DateCreated = selectedUser.DateCreated
@@ -1067,7 +1067,7 @@ namespace MinoVex.Controllers
                                        Email = selectedUser.Email,
                                        Gender = selectedUser.Gender,
                                        DOB = selectedUser.DOB,
-                                       IsCoach = selectedUser.AccessLevel == 100,
+                                       IsCoach = selectedUser.AccessLevel == (int)UserPermissions.Coach,
                                        AutoEmail = false,
                                        LastActivityDate = activites.Max(t => t.StartTime),
                                        DateCreated = selectedUser.DateCreated
@@ -1485,7 +1485,7 @@ namespace MinoVex.Controllers
                     DateCreated = DateTime.UtcNow,
                     DateModified = DateTime.UtcNow,
                     IsReminder = true,
-                    Category = 8, //Category 8 is excercise reminders
+                    Category = (int)RoutineCategory.Forward, //Category 8 is excercise reminders
                     Description = "Completed any activity within before the due date",
                     Name = "Exercise Reminder",
                     Difficulty = 0
@@ -1495,7 +1495,7 @@ namespace MinoVex.Controllers
                 var routineItem = new RoutineItem
                 {
                     Id = Guid.NewGuid().ToString(),
-                    ActivityType = 8, // ActivityType 8 is excercise reminders
+                    ActivityType = ActivityType.Reminder,
                     DateCreated = DateTime.UtcNow,
                     DateModified = DateTime.UtcNow,
                     EndDate = EndDate,

@@ -12,7 +12,7 @@ namespace Shared.Model
         public const int Gym = 4;
         public const int TraineRun = 5;
         public const int Hrv = 6;
-        public const int Running = 7;
+        public const int Rest = 7;
         public const int Reminder = 8;
 
         static readonly string[] Names = { "Run", "Cycling", "Walk", "Cross Fit", "Gym", "Running Heart Fitness Test", "Heart and Mind (HRV)", "Rest", "Any" };
