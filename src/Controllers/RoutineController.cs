@@ -147,7 +147,7 @@ namespace MinoVex.Controllers
             }
             var userIds = routineItem.Routine.RoutineAssigns.Select(s => s.UserId).ToList();
             
-            if (routineItem.ActivityType == (int)ActivityType.Reminder)
+            if (routineItem.ActivityType == ActivityType.Reminder)
             {
                 IQ = DBContext.Activities.Where(t => userIds.Contains(t.UserId) &&
                                 t.StartTime > routineItem.StartDate && t.EndTime < routineItem.EndDate)

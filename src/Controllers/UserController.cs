@@ -19,7 +19,7 @@ namespace MinoVex.Controllers
 {
     public class UserController : ContextController
     {
-        private static readonly int[] pointTypes = { (int)ActivityType.CrossFit, (int)ActivityType.Gym };
+        private static readonly int[] pointTypes = { ActivityType.CrossFit, ActivityType.Gym };
         private const double kPoundPerKilo = 2.20462;
        
         private DataTableViewHelper tableModel = new DataTableViewHelper();
@@ -31,31 +31,31 @@ namespace MinoVex.Controllers
             = new OrderedDictionary<string, string>
             {
                 {
-                    ((int) ActivityType.Run).ToString(),
+                    ActivityType.Run.ToString(),
                     "Run"
                 },
                 {
-                    ((int) ActivityType.Cycle).ToString(),
+                    ActivityType.Cycle.ToString(),
                     "Cycling"
                 },
                 {
-                    ((int) ActivityType.Walk).ToString(),
+                    ActivityType.Walk.ToString(),
                     "Walk"
                 },
                 {
-                    ((int) ActivityType.CrossFit).ToString(),
+                    ActivityType.CrossFit.ToString(),
                     "Cross Fit"
                 },
                 {
-                    ((int) ActivityType.Gym).ToString(),
+                    ActivityType.Gym.ToString(),
                     "Gym"
                 },
                 {
-                    ((int) ActivityType.TraineRun).ToString(),
+                    ActivityType.TraineRun.ToString(),
                     "Running Heart Fitness Test"
                 },
                 {
-                    ((int) ActivityType.Hrv).ToString(),
+                    ActivityType.Hrv.ToString(),
                     "Heart and Mind (HRV)"
                 }
             };
@@ -153,7 +153,7 @@ namespace MinoVex.Controllers
                 return HttpNotFound("The activity requested does not have any BLE data attached to it.");
             }
 
-            ViewBag.ActivityType = activityTypes[((int)activity.Type).ToString()];
+            ViewBag.ActivityType = activityTypes[activity.Type.ToString()];
 
             switch (activity.Type)
             {
@@ -162,7 +162,7 @@ namespace MinoVex.Controllers
                     ViewBag.FitnessScore = Math.Round(GetFitnessScore(activity)).ToString();
 
                     var prevActivity = activity.User.Activities
-                        .Where(t => t.Type == (int) ActivityType.TraineRun
+                        .Where(t => t.Type == ActivityType.TraineRun
                                     && t.DateCreated < activity.DateCreated)
                         .OrderByDescending(t => t.DateCreated)
                         .FirstOrDefault();
@@ -177,7 +177,7 @@ namespace MinoVex.Controllers
                 case ActivityType.Hrv:
 
                     var hrvData = DBContext.Activities
-                        .Where(a => a.Type == (int)ActivityType.Hrv && a.UserId == activity.User.Id)
+                        .Where(a => a.Type == ActivityType.Hrv && a.UserId == activity.User.Id)
                         .GroupJoin(DBContext.BleDatas,
                             activities => activities.Id,
                             data => data.ActivityId,
@@ -433,7 +433,7 @@ namespace MinoVex.Controllers
 
                     List<ChartDataPoint> points;
 
-                    if (activity.Type == (int)ActivityType.Walk || activity.Type == (int)ActivityType.Run)
+                    if (activity.Type == ActivityType.Walk || activity.Type == ActivityType.Run)
                     {
                         var avg = BleData.Average(t => t.MPH);
                         var factor = (BleData.Max(t => t.Dist) /
@@ -575,7 +575,7 @@ namespace MinoVex.Controllers
                 {
                     var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     var Points =
-                        DBContext.Activities.Where(a => a.Type == (int)ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
+                        DBContext.Activities.Where(a => a.Type == ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
                                              .OrderByDescending(t => t.StartTime).Take(10)
                                              .GroupJoin(DBContext.BleDatas,
                                                  activities => activities.Id,
@@ -597,7 +597,7 @@ namespace MinoVex.Controllers
                 {
                     var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     var Points =
-                        DBContext.Activities.Where(a => a.Type == (int)ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
+                        DBContext.Activities.Where(a => a.Type == ActivityType.Hrv && a.UserId == activity.User.Id && a.BleDatas.Count() > 0)
                                              .OrderByDescending(t => t.StartTime).Take(10)
                                              .GroupJoin(DBContext.BleDatas,
                                                  activities => activities.Id,

@@ -32,7 +32,7 @@ namespace MinoVex.Controllers.Api {
                 Instruction = s.Instruction,
                 Setting = s.Setting,
                 RoutineId = s.RoutineId,
-                ActivityType =(int) s.ActivityType,
+                ActivityType = s.ActivityType,
                 Order = s.Order,
                 DateCreated = (s.DateCreated).ToString(format),
                 DateModified = (s.DateModified).ToString(format),
