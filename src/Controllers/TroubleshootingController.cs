@@ -145,7 +145,7 @@ namespace MinoVex.Controllers
 
                         resultDictionary[activity != null ? $"{activity.Title} - {activity.StartTime.Value.ToString("dd/MM/yyyy")}" : id ?? string.Empty] = activity != null;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         throw;
                     }

@@ -32,12 +32,10 @@ namespace MinoVex.Controllers.Api {
         [HttpPost]
         [Route("")]
         public async Task<HttpResponseMessage> Post() {
-            string p = null;
             dynamic data = await Request.Content.ReadAsAsync<JObject>();
-            p = data.data.ToString();
-            var serializer = new JsonSerializer();
-            var j = JsonConvert.DeserializeObject<List<APIActivity>>(p);
-            foreach (var item in j) {
+            string json = data.data.ToString();
+            var items = JsonConvert.DeserializeObject<List<APIActivity>>(json);
+            foreach (var item in items) {
                 var activity = new Activity {
                     Id = item.Id,
                     Type = item.Type,
@@ -98,23 +96,21 @@ namespace MinoVex.Controllers.Api {
         [HttpPut]
         [Route("")]
         public async Task<HttpResponseMessage> Put() {
-            string p = null;
             dynamic data = await Request.Content.ReadAsAsync<JObject>();
-            p = data.data.ToString();
-            var serializer = new JsonSerializer();
-            var j = JsonConvert.DeserializeObject<APIActivity>(p);
+            string json = data.data.ToString();
+            var item = JsonConvert.DeserializeObject<APIActivity>(json);
 
-            var details = dbContext.Activities.FirstOrDefault(w => w.Id == j.Id);
+            var details = dbContext.Activities.FirstOrDefault(w => w.Id == item.Id);
             if (details != null) {
-                details.Type = j.Type;
-                details.StartTime = !string.IsNullOrWhiteSpace(j.StartTime) ? DateTime.Parse(j.StartTime) : (DateTime?)null;
-                details.EndTime = !string.IsNullOrWhiteSpace(j.EndTime) ? DateTime.Parse(j.EndTime) : (DateTime?)null;
-                details.Title = j.Title;
-                details.Indoor = j.Indoor;
-                details.UserId = j.UserId;
-                details.Seconds = j.Seconds;
-                details.GhostId = j.GhostId;
-                details.RoutineItemId = j.RoutineItemId;
+                details.Type = item.Type;
+                details.StartTime = !string.IsNullOrWhiteSpace(item.StartTime) ? DateTime.Parse(item.StartTime) : (DateTime?)null;
+                details.EndTime = !string.IsNullOrWhiteSpace(item.EndTime) ? DateTime.Parse(item.EndTime) : (DateTime?)null;
+                details.Title = item.Title;
+                details.Indoor = item.Indoor;
+                details.UserId = item.UserId;
+                details.Seconds = item.Seconds;
+                details.GhostId = item.GhostId;
+                details.RoutineItemId = item.RoutineItemId;
                 HandleRoutine(details);
                 dbContext.SaveChanges();
             }

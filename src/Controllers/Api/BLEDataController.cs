@@ -29,15 +29,13 @@ namespace MinoVex.Controllers.Api {
         [HttpPost]
         [Route("")]
         public async Task<HttpResponseMessage> Post() {
-            string p = null;
             dynamic data = await Request.Content.ReadAsAsync<JObject>();
-            p = data.data.ToString();
-            var serializer = new JsonSerializer();
-            var j = JsonConvert.DeserializeObject<List<APIBLEData>>(p);
+            string json = data.data.ToString();
+            var items = JsonConvert.DeserializeObject<List<APIBLEData>>(json);
             var bleDatas = new List<BleData>();
             var now = DateTime.UtcNow;
 
-            foreach (var item in j) {
+            foreach (var item in items) {
                 var bleData = new BleData {
                     Id = item.Id,
                     ActivityId = item.ActivityId,

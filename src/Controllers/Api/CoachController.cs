@@ -25,7 +25,6 @@ namespace MinoVex.Controllers.Api {
         [Route("")]
         public IHttpActionResult Get(string dateModified) {
             var format = "yyyy-MM-dd HH:mm:ss.fffffff";
-            var dtMin = new DateTime(1970, 1, 1);
             var since = DateTime.Parse(dateModified);
             var query = dbContext.Users.Where(w => w.IsCoach && w.DateModified > since);
             var result = query.ToList().Select(s => new APICoach {
@@ -35,8 +34,8 @@ namespace MinoVex.Controllers.Api {
                 Email = s.Email,
                 Title = s.Title,
                 Description = s.Description,
-                DateCreated = (s.DateCreated).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateCreated.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }).ToList().OrderBy(o => o.DateCreated).ToList();
 
             result.AddRange(query.CreateDeletedItemsQuery(dateModified, true).Select(s => new APICoach {
@@ -46,8 +45,8 @@ namespace MinoVex.Controllers.Api {
                 Email = "DeletedEmail",
                 Title = "DeletedTitil",
                 Description = "Description",
-                DateCreated = (s.DateModified).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateModified.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }));
 
             return Json(result);
@@ -57,7 +56,6 @@ namespace MinoVex.Controllers.Api {
         [Route("Your")]
         public IHttpActionResult GetYour(string userId, string dateModified) {
             var format = "yyyy-MM-dd HH:mm:ss.fffffff";
-            var dtMin = new DateTime(1970, 1, 1);
             var since = DateTime.Parse(dateModified);
 
             var query = dbContext.Users.Where(w => w.IsCoach && w.UserAssigns.Any(a => a.UserId == userId) && w.DateModified > since);
@@ -68,8 +66,8 @@ namespace MinoVex.Controllers.Api {
                 Email = s.Email,
                 Title = s.Title,
                 Description = s.Description,
-                DateCreated = (s.DateCreated).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateCreated.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }).ToList().OrderBy(o => o.DateCreated).ToList();
 
             result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APICoach {
@@ -79,8 +77,8 @@ namespace MinoVex.Controllers.Api {
                 Email = "DeletedEmail",
                 Title = "DeletedTitle",
                 Description = "Description",
-                DateCreated = (s.DateModified).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateModified.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }));
 
             return Json(result);

@@ -33,8 +33,8 @@ namespace MinoVex.Controllers.Api {
                              Name = s.Name,
                              SourceNumber = s.SourceNumber,
                              TargetNumber = s.TargetNumber,
-                             DateCreated = (s.DateCreated).ToString(format),
-                             DateModified = (s.DateModified).ToString(format),
+                             DateCreated = s.DateCreated.ToString(format),
+                             DateModified = s.DateModified.ToString(format),
                          };
             return Json(result);
         }

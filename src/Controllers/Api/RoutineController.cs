@@ -29,7 +29,6 @@ namespace MinoVex.Controllers.Api {
         // GET api/<controller>
         public IEnumerable<APIRoutine> Get(string userId, string dateModified) {
             var format = "yyyy-MM-dd HH:mm:ss.fffffff";
-            var dtMin = new DateTime(1970, 1, 1);
             var since = DateTime.Parse(dateModified);
             var query = dbContext.Routines.Where(w => w.RoutineAssigns.Any(a => a.UserId == userId) && w.DateModified > since);
             var result = query.ToList().Select(s => new APIRoutine{
@@ -40,8 +39,8 @@ namespace MinoVex.Controllers.Api {
                 Difficulty = s.Difficulty.ToString(),
                 IsReminder = s.IsReminder,
                 CoachId = s.CoachId,
-                DateCreated = (s.DateCreated).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateCreated.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }).ToList();
             result.AddRange(query.CreateDeletedItemsQuery(userId, dateModified, true).Select(s => new APIRoutine {
                 Id = s.ObjectId,
@@ -50,8 +49,8 @@ namespace MinoVex.Controllers.Api {
                 Category = "",
                 Difficulty = "",
                 IsReminder = false,
-                DateCreated = (s.DateModified).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateModified.ToString(format),
+                DateModified = s.DateModified.ToString(format),
             }));
             return result.OrderBy(o => o.DateCreated);
         }

@@ -34,8 +34,8 @@ namespace MinoVex.Controllers.Api {
                 RoutineId = s.RoutineId,
                 ActivityType = s.ActivityType,
                 Order = s.Order,
-                DateCreated = (s.DateCreated).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateCreated.ToString(format),
+                DateModified = s.DateModified.ToString(format),
                 StartDate = s.StartDate.ToString(format),
                 EndDate = s.EndDate.ToString(format),
             }).ToList();
@@ -46,8 +46,8 @@ namespace MinoVex.Controllers.Api {
                 RoutineId = "",
                 ActivityType = 0,
                 Order = 0,
-                DateCreated = (s.DateModified).ToString(format),
-                DateModified = (s.DateModified).ToString(format),
+                DateCreated = s.DateModified.ToString(format),
+                DateModified = s.DateModified.ToString(format),
                 StartDate = dtMin.ToString(format),
                 EndDate = dtMin.ToString(format),
             }));
