@@ -242,10 +242,10 @@ namespace MinoVex.Helpers
         /// </summary>
         public static string CreateCoachInviteEmail(Shared.Model.User user, Shared.Model.User coach, string acceptUrl, string rejectUrl)
         {
-            // he holds the possessive pronoun placed before the word coach. Both pronoun variables
+            // his holds the possessive pronoun placed before the word coach. Both pronoun variables
             // start with the masculine forms, so any Gender value other than the exact match
             // tested below keeps them.
-            string he = "his";
+            string his = "his";
             // him holds the object pronoun used after for in the closing clause of the sentence.
             string him = "him";
             // String.Equals with one string argument compares ordinally and case-sensitively, so
@@ -255,7 +255,7 @@ namespace MinoVex.Helpers
             {
                 // For Female both variables become her, so the sentence reads to be her coach so
                 // you can create fitness routines for her to complete.
-                he = "her";
+                his = "her";
                 // English uses her in both positions, so the object form matches the possessive
                 // form set on the line above.
                 him = "her";
@@ -297,7 +297,7 @@ namespace MinoVex.Helpers
                                     "<tr style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box'>" +
                                     "<td class='content-cell' style='text-align: center;font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;padding: 35px'>" +
                                         "<h1 style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;margin-top: 0;color: #2F3133;font-size: 19px;font-weight: bold;text-align: center'>Hi " + Encode(coach.FirstName) + " " + Encode(coach.LastName) + "</h1>" +
-                                        "<p style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;line-height: 1.5em;text-align: center;margin-top: 0;color: #74787E;font-size: 16px'>You have been invited by " + Encode(user.FirstName) + " " + Encode(user.LastName) + " to be " + he + " coach so you can create fitness routines for "+him+" to complete</p>" +
+                                        "<p style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;line-height: 1.5em;text-align: center;margin-top: 0;color: #74787E;font-size: 16px'>You have been invited by " + Encode(user.FirstName) + " " + Encode(user.LastName) + " to be " + his + " coach so you can create fitness routines for "+him+" to complete</p>" +
                                         "<a href='" + acceptUrl + "' class='button button--green' target='_blank' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;color: #FFF;background-color: #38A949;border-top: 10px solid #38A949;border-right: 18px solid #38A949;border-left: 18px solid #38A949;border-bottom: 10px solid #38A949;border-center: 18px solid #38A949;display: inline-block;text-decoration: none;border-radius: 3px;box-shadow: 0 2px 3px rgba(0, 0, 0, 0.16);-webkit-text-size-adjust: none;margin-top: 14px;margin-bottom: 30px;'>Accept</a>" +
                                         "<a href='" + rejectUrl + "' class='button button--green' target='_blank' style='font-family: Arial, &quot;Helvetica Neue&quot;, Helvetica, sans-serif;box-sizing: border-box;color: #FFF;background-color: #D7363B;border-top: 10px solid #D7363B;border-right: 18px solid #D7363B;border-left: 18px solid #D7363B;border-bottom: 10px solid #D7363B;border-center: 18px solid #D7363B;display: inline-block;text-decoration: none;border-radius: 3px;box-shadow: 0 2px 3px rgba(0, 0, 0, 0.16);-webkit-text-size-adjust: none;margin-top: 14px;margin-bottom: 30px;'>Reject</a>" +
                                                   "\r\n" +
