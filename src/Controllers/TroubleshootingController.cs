@@ -47,13 +47,13 @@ namespace MinoVex.Controllers
         [AccessPrivilegesFilter(UserPermissions.ADMIN_PERMISSION)]
         public ActionResult IncompleteActivityRowJSON(DTParameters dtParams, FormCollection formData)
         {
-            var activitiesIQuarable = DBContext.Activities.Where(w => w.BleDatas.Any() == false);
+            var activitiesIQueryable = DBContext.Activities.Where(w => w.BleDatas.Any() == false);
                 //To understand the why we are doing this 
                 //check https://stackoverflow.com/questions/25931859/what-is-the-difference-between-dbset-include-and-join-in-entity-framework-6
 
             var usersData = DBContext.Users;
             var result =
-                activitiesIQuarable.GroupJoin(usersData, activity => activity.UserId, user => user.Id,
+                activitiesIQueryable.GroupJoin(usersData, activity => activity.UserId, user => user.Id,
                     (activity, users) => new IncompleteActivitiesObject
                     {
                         Id = activity.Id,
@@ -72,11 +72,11 @@ namespace MinoVex.Controllers
         [AccessPrivilegesFilter(UserPermissions.ADMIN_PERMISSION)]
         public ActionResult DeletedActivityRowJSON(DTParameters dtParams, FormCollection formData)
         {
-            var activitiesIQuarable = DBContext.Activities.Where(w => w.IsDeleted == true);
+            var activitiesIQueryable = DBContext.Activities.Where(w => w.IsDeleted == true);
 
             var usersData = DBContext.Users;
             var result =
-                activitiesIQuarable.GroupJoin(usersData, activity => activity.UserId, user => user.Id,
+                activitiesIQueryable.GroupJoin(usersData, activity => activity.UserId, user => user.Id,
                     (activity, users) => new DeletedActivitiesObject
                     {
                         Id = activity.Id,
