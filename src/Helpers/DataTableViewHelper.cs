@@ -59,9 +59,7 @@ namespace MinoVex.Helpers
         { 
             DTResult<T> result = new DTResult<T>();
 
-            var orgainisations = query;
-            
-            result.recordsTotal = orgainisations.Count();
+            result.recordsTotal = query.Count();
 
             result.draw = dtParams.Draw;
 
@@ -77,11 +75,11 @@ namespace MinoVex.Helpers
                             FilterHolder filterHolder = Filters[filterName];
                             if (filter.Value == "null")
                             {
-                                orgainisations = orgainisations.Where(t => !filterHolder.FilterTable.Select(f => f.TableID).Contains(t.Id));
+                                query = query.Where(t => !filterHolder.FilterTable.Select(f => f.TableID).Contains(t.Id));
                             }
                             else
                             {
-                                orgainisations = orgainisations.Join(filterHolder.FilterTable.Where(ft => ft.FilterID == filter.Value),
+                                query = query.Join(filterHolder.FilterTable.Where(ft => ft.FilterID == filter.Value),
                                     t => t.Id,
                                     ft => ft.TableID,
                                     (t, ft) => t);
@@ -116,10 +114,10 @@ namespace MinoVex.Helpers
                 }
 
                 if (dynamicQuery != "")
-                    orgainisations = orgainisations.Where(dynamicQuery, split);
+                    query = query.Where(dynamicQuery, split);
             }
 
-            result.recordsFiltered = orgainisations.Count();
+            result.recordsFiltered = query.Count();
 
             string orderColumn = null;
             string orderDirection = "ASC";
@@ -133,15 +131,15 @@ namespace MinoVex.Helpers
             }
 
             if (orderColumn != null && IsPropertyPath(typeof(T), orderColumn))
-                orgainisations = orgainisations.OrderBy(orderColumn + " " + orderDirection);
+                query = query.OrderBy(orderColumn + " " + orderDirection);
             else
-                orgainisations = orgainisations.OrderBy("DateCreated DESC");
-            orgainisations = orgainisations.Skip(dtParams.Start).Take(dtParams.Length);
+                query = query.OrderBy("DateCreated DESC");
+            query = query.Skip(dtParams.Start).Take(dtParams.Length);
 
             if (map != null)
             {
                 List<T> mappedRows = new List<T>();
-                foreach (var x in orgainisations)
+                foreach (var x in query)
                 {
                     var model = map(x);
                     if (model != null)
@@ -152,7 +150,7 @@ namespace MinoVex.Helpers
             }
             else
             {
-                result.data = orgainisations.ToList();
+                result.data = query.ToList();
             }
 
             return result;
